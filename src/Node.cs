@@ -201,8 +201,13 @@ namespace Paper
             string _oldIconFilePath = XmlDataLayer.GetFilePath(IconFilename);
             string _currentFilePath = XmlDataLayer.GetFilePath(Settings.CurrentFilename);
             // When XmlDataLayer.GetFilePath returns an empty string for the icon name, the name is
-            // taken as relative to Settings.IconPath; otherwise the given path is kept.
-            if (_oldIconFilePath.Length == 0)
+            // looked for in the open paper's folder, where XmlDataLayer saves icons by name only,
+            // then taken as relative to Settings.IconPath; otherwise the given path is kept.
+            if (_oldIconFilePath.Length == 0 && _currentFilePath.Length > 0 && File.Exists(_currentFilePath + "\\" + IconFilename))
+            {
+                this.IconFilename = _currentFilePath + "\\" + IconFilename;
+            }
+            else if (_oldIconFilePath.Length == 0)
             {
                 this.IconFilename = Settings.IconPath + "\\" + IconFilename;
             }

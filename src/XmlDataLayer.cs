@@ -159,13 +159,13 @@ namespace Paper
         }
 
         /// <summary>
-        /// возвращает "путь к файлу"
+        /// возвращает "путь к файлу": всё до последнего \ или / (под Mono диалоги дают пути с /)
         /// </summary>
         public static string GetFilePath(string Filename)
         {
             try
             {
-                return Filename.Substring(0, Filename.LastIndexOf("\\"));
+                return Filename.Substring(0, Filename.LastIndexOfAny(new char[] { '\\', '/' }));
             }
             catch
             {
