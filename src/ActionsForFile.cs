@@ -35,6 +35,8 @@ namespace Paper
 
 		private static String GetCleanFilename(String FullFilePath)
 		{
+			// An untitled paper has no file name to put back after a failed open or save
+			if (FullFilePath.Length == 0) return Settings.UntitledFilename;
 			FileInfo fileInf = new FileInfo(FullFilePath);
 			return fileInf.Name;
 		}
