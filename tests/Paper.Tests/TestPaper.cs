@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Paper.Tests
+{
+    /// <summary>
+    /// Each test starts from fresh settings, a new paper and a new temporary folder; StartProgram
+    /// starts the main window as Program.Main does. A modal dialog that no test answers is
+    /// cancelled after three seconds, so that no test waits on it.
+    /// </summary>
+    public abstract class TestPaper : IDisposable
+    {
+        protected readonly string Folder = Path.Combine(Path.GetTempPath(), "paper-tests-" + Guid.NewGuid().ToString("N"));
+        internal FormMain Form;
+        Timer watchdog = new Timer();
+
+        protected static string SettingsFile
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MindMapPaper", "PaperSettings.xml"); }
+        }
+
+        protected TestPaper()
+        {
+            Directory.CreateDirectory(Folder);
+            File.Delete(SettingsFile);
+            Settings.CurrentFilename = "";
+            Settings.CommandLineArgument = "";
+            Paper.CurrentPieceOfPaper = null;
+            Paper.IsSchematicView = false;
+            Paper.CurrentHoverNodeIndex = -1;
+            Paper.CurrentHoverLinkIndex = -1;
+            Paper.CurrentEditedNodeIndex = -1;
+            GraphicScreen.ZeroX = 0;
+            GraphicScreen.ZeroY = 0;
+            watchdog.Interval = 3000;
+            watchdog.Tick += delegate
+            {
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                {
+                    dialog.DialogResult = DialogResult.Cancel;
+                }
+            };
+            watchdog.Start();
+        }
+
+        internal FormMain StartProgram(string file = "")
+        {
+            Settings.CommandLineArgument = file;
+            Form = new FormMain();
+            Form.Show();
+            Application.DoEvents();
+            return Form;
+        }
+
+        internal static PieceOfPaper PaperNow
+        {
+            get { return Paper.CurrentPieceOfPaper; }
+        }
+
+        internal static Node[] Nodes
+        {
+            get { return PaperNow.Nodes.Take(PaperNow.CountOfNodes).Where(n => n != null).ToArray(); }
+        }
+
+        internal static Link[] Links
+        {
+            get { return PaperNow.Links.Take(PaperNow.CountOfLinks).Where(l => l != null).ToArray(); }
+        }
+
+        /// <summary>
+        /// A paper of two linked nodes, "Root" at (100, 100) and "Child" at (300, 200).
+        /// </summary>
+        protected string WriteSamplePaper(string name = "sample.paper")
+        {
+            string file = Path.Combine(Folder, name);
+            File.WriteAllText(file, "<paper x=\"10\" y=\"20\">"
+                + "<node id=\"n1\" icon=\"GrayDot2.png\" x=\"100\" y=\"100\" status=\"0\"><text>Root</text><comment></comment>"
+                + "<link to=\"n2\"><text>leads</text></link></node>"
+                + "<node id=\"n2\" icon=\"GrayDot2.png\" x=\"300\" y=\"200\" status=\"0\"><text>Child</text><comment></comment></node>"
+                + "</paper>");
+            return file;
+        }
+
+        public virtual void Dispose()
+        {
+            watchdog.Dispose();
+            if (Form != null)
+            {
+                Form.Dispose();
+            }
+            Directory.Delete(Folder, true);
+        }
+    }
+}
