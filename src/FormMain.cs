@@ -349,6 +349,8 @@ namespace Paper
                 MessageBox.Show(errors, "Settings", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             toolStripMenuItemID.Visible = Settings.ShowID;
+            // The wheel goes to the control that has the focus.
+            ActiveControl = panelGraphics;
 
             // Settings put the last file into CurrentFilename, which FileNew empties.
             string lastFile = Settings.CurrentFilename;
@@ -463,6 +465,7 @@ namespace Paper
             mouseDownX = e.X;
             mouseDownY = e.Y;
             mouseMoved = false;
+            panelGraphics.Focus();
             int nodeIndex = GraphicScreen.GetNodeIndexUnderMouse();
 
             if (e.Button == MouseButtons.Left)

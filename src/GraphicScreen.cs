@@ -254,13 +254,14 @@ namespace Paper
 
             if (node.Status > 0)
             {
-                int statusX = node.StatusX + ZeroX;
-                int statusY = node.StatusY + ZeroY;
+                float scale = Paper.IsSchematicView ? Settings.ZoomInMultiply : 1;
+                Rectangle status = new Rectangle(node.StatusX + ZeroX, node.StatusY + ZeroY,
+                    (int)(Settings.StatusWidth * scale), Math.Max(1, (int)(Settings.StatusHeight * scale)));
                 FillRectangle(g, Settings.ColorStatusForeground,
-                    new Rectangle(statusX, statusY, Settings.StatusWidth * Math.Min(node.Status, 100) / 100, Settings.StatusHeight));
+                    new Rectangle(status.X, status.Y, status.Width * Math.Min(node.Status, 100) / 100, status.Height));
                 using (Pen pen = new Pen(Settings.ColorStatusBorder))
                 {
-                    g.DrawRectangle(pen, statusX, statusY, Settings.StatusWidth, Settings.StatusHeight);
+                    g.DrawRectangle(pen, status);
                 }
             }
 
