@@ -104,6 +104,8 @@ namespace Paper
                     II = II - Paper.CurrentPieceOfPaper.CountOfNodes;
 
                 Node node = Paper.CurrentPieceOfPaper.Nodes[II];
+                if (node == null)
+                    continue;
 
                 bool found = false;
 
@@ -242,6 +244,8 @@ namespace Paper
                     ii = ii - Paper.CurrentPieceOfPaper.CountOfNodes;
 
                 Node node = Paper.CurrentPieceOfPaper.Nodes[ii];
+                if (node == null)
+                    continue;
 
                 rTextContainsSearchText = false;
                 if (SearchInText)

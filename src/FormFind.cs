@@ -22,7 +22,6 @@ namespace Paper
         {
             Text = "Find and Replace";
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
-            StartPosition = FormStartPosition.CenterParent;
             ShowInTaskbar = false;
             ClientSize = new Size(390, 150);
 
@@ -37,10 +36,10 @@ namespace Paper
             Controls.Add(textBoxFind);
             Controls.Add(textBoxReplace);
 
-            AddCheckBox(checkBoxSearchInText, "In labels", 10, 70, true);
-            AddCheckBox(checkBoxSearchInComments, "In comments", 100, 70, true);
-            AddCheckBox(checkBoxSearchInID, "In IDs", 200, 70, false);
-            AddCheckBox(checkBoxIgnoreCase, "Ignore case", 280, 70, true);
+            AddCheckBox(checkBoxSearchInText, "In labels", 10, 85, true);
+            AddCheckBox(checkBoxSearchInComments, "In comments", 95, 105, true);
+            AddCheckBox(checkBoxSearchInID, "In IDs", 200, 75, false);
+            AddCheckBox(checkBoxIgnoreCase, "Ignore case", 275, 110, true);
 
             AddButton("Find Next", 10, delegate { ActionsForFindAndReplace.FindNext(textBoxFind.Text); });
             AddButton("Replace", 135, delegate { ActionsForFindAndReplace.ReplaceNext(textBoxFind.Text, textBoxReplace.Text); });
@@ -56,11 +55,11 @@ namespace Paper
             Controls.Add(label);
         }
 
-        void AddCheckBox(CheckBox checkBox, string text, int x, int y, bool isChecked)
+        void AddCheckBox(CheckBox checkBox, string text, int x, int width, bool isChecked)
         {
             checkBox.Text = text;
             checkBox.Checked = isChecked;
-            checkBox.SetBounds(x, y, 100, 24);
+            checkBox.SetBounds(x, 70, width, 24);
             Controls.Add(checkBox);
         }
 

@@ -439,6 +439,8 @@ namespace Paper
             {
                 formFind = new FormFind();
                 formFind.Owner = this;
+                formFind.StartPosition = FormStartPosition.Manual;
+                formFind.Location = new Point(Right - formFind.Width - 20, Top + 60);
             }
             formFind.Show();
             formFind.Activate();
