@@ -11,6 +11,7 @@ install_missing() {
     command -v xvfb-run >/dev/null || missing="$missing xvfb xauth"
     ls /usr/lib/libgdiplus.so* /usr/lib/*/libgdiplus.so* >/dev/null 2>&1 || missing="$missing libgdiplus"
     [ -d /usr/share/fonts/truetype/dejavu ] || missing="$missing fonts-dejavu-core"
+    command -v xdg-open >/dev/null || missing="$missing xdg-utils"
     if [ -n "$missing" ]; then
         local sudo=""
         [ "$(id -u)" = 0 ] || sudo=sudo

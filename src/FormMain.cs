@@ -169,6 +169,13 @@ namespace Paper
 
             Load += FormMain_Load;
             FormClosing += FormMain_FormClosing;
+            // The editors are no children of the window, so they go with it here; under Mono the
+            // finalizer of an undisposed ToolStripTextBox crashes the process at exit.
+            Disposed += delegate
+            {
+                contextMenuNode.Dispose();
+                contextMenuLink.Dispose();
+            };
         }
 
         void InitializeContextMenuNode()
@@ -665,9 +672,17 @@ namespace Paper
                 ActionsForNode.EditNodeUnderMouse(nodeIndex);
                 return;
             }
+            // Under Mono on Linux, Process.Start's shell execute opens no document or web page;
+            // xdg-open, the desktop's opener, does.
+            ProcessStartInfo startInfo = new ProcessStartInfo(node.ShortcutTo);
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                startInfo = new ProcessStartInfo("xdg-open", "\"" + node.ShortcutTo + "\"");
+                startInfo.UseShellExecute = false;
+            }
             try
             {
-                Process.Start(node.ShortcutTo);
+                Process.Start(startInfo);
             }
             catch (Exception ex)
             {

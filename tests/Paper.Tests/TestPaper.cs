@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace Paper.Tests
@@ -52,6 +53,25 @@ namespace Paper.Tests
             Form.Show();
             Application.DoEvents();
             return Form;
+        }
+
+        /// <summary>
+        /// Sends a mouse event (MouseDown, MouseMove, MouseUp, MouseDoubleClick, MouseWheel) to the
+        /// drawing panel at (x, y) on the panel.
+        /// </summary>
+        internal void Mouse(string mouseEvent, MouseButtons button, int x, int y, int delta = 0)
+        {
+            typeof(Control).GetMethod("On" + mouseEvent, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Form.panelGraphics, new object[] { new MouseEventArgs(button, 1, x, y, delta) });
+        }
+
+        internal void Drag(MouseButtons button, int fromX, int fromY, int toX, int toY)
+        {
+            Mouse("MouseMove", MouseButtons.None, fromX, fromY);
+            Mouse("MouseDown", button, fromX, fromY);
+            Mouse("MouseMove", button, (fromX + toX) / 2, (fromY + toY) / 2);
+            Mouse("MouseMove", button, toX, toY);
+            Mouse("MouseUp", button, toX, toY);
         }
 
         internal static PieceOfPaper PaperNow
