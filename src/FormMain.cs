@@ -213,6 +213,7 @@ namespace Paper
             contextMenuTextBoxStatus.KeyPress += ActionsForNode.ContextMenuTextBoxStatus_KeyPress;
 
             contextMenuTextBoxShortcut.Size = new Size(250, 23);
+            contextMenuTextBoxShortcut.TextChanged += delegate { ActionsForNode.SubmitShortcutChanges(); };
             contextMenuTextBoxShortcut.Enter += delegate { ActionsForNode.PrepareContextMenuTextBoxShortcut(); };
             contextMenuTextBoxShortcut.Click += delegate { ActionsForNode.PrepareContextMenuTextBoxShortcut(); };
             contextMenuTextBoxShortcut.KeyDown += delegate(object sender, KeyEventArgs e)

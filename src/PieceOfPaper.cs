@@ -519,7 +519,7 @@ namespace Paper
 					{
 						Node cNode = Paper.CurrentPieceOfPaper.GetNodeByID(Links[LinkIndex].ToNodeID);
 						if (FirstChildFound == true ||
-							(FirstChildFound == false && cNode.Y < LowerY))
+							(FirstChildFound == false && cNode.Y > LowerY))
 						{
 							LowerY = cNode.Y;
 							LowerID = cNode.ID;

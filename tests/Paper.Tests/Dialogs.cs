@@ -18,12 +18,16 @@ namespace Paper.Tests
             Timer timer = new Timer();
             timer.Interval = 50;
             int ticks = 0;
+            int shown = 0;
             timer.Tick += delegate
             {
                 Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (dialog == null)
+                // A dialog is answered after it has been open for a second: Mono's file
+                // dialog deadlocks when it closes while its thread still makes thumbnails.
+                shown = dialog == null ? 0 : shown + 1;
+                if (shown < 20)
                 {
-                    if (++ticks > 200)
+                    if (++ticks > 400)
                     {
                         timer.Dispose();
                     }

@@ -9,7 +9,7 @@ namespace Paper.Tests
     /// <summary>
     /// Each test starts from fresh settings, a new paper and a new temporary folder; StartProgram
     /// starts the main window as Program.Main does. A modal dialog that no test answers is
-    /// cancelled after three seconds, so that no test waits on it.
+    /// cancelled after five seconds, so that no test waits on it.
     /// </summary>
     public abstract class TestPaper : IDisposable
     {
@@ -35,19 +35,25 @@ namespace Paper.Tests
             Paper.CurrentEditedNodeIndex = -1;
             GraphicScreen.ZeroX = 0;
             GraphicScreen.ZeroY = 0;
-            watchdog.Interval = 3000;
+        }
+
+        internal FormMain StartProgram(string file = "")
+        {
+            // The watchdog ticks in the modal loops of this thread, where the test runs.
+            watchdog.Interval = 1000;
+            Form lastDialog = null;
+            int seconds = 0;
             watchdog.Tick += delegate
             {
-                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                seconds = dialog != null && dialog == lastDialog ? seconds + 1 : 0;
+                lastDialog = dialog;
+                if (seconds >= 5)
                 {
                     dialog.DialogResult = DialogResult.Cancel;
                 }
             };
             watchdog.Start();
-        }
-
-        internal FormMain StartProgram(string file = "")
-        {
             Settings.CommandLineArgument = file;
             Form = new FormMain();
             Form.Show();
@@ -72,6 +78,26 @@ namespace Paper.Tests
             Mouse("MouseMove", button, (fromX + toX) / 2, (fromY + toY) / 2);
             Mouse("MouseMove", button, toX, toY);
             Mouse("MouseUp", button, toX, toY);
+        }
+
+        /// <summary>
+        /// Sends a key down to a text box or combo box of an editor, as typing it there does.
+        /// </summary>
+        internal static void KeyDown(ToolStripControlHost item, Keys keys)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(item.Control, new object[] { new KeyEventArgs(keys) });
+        }
+
+        internal void ClickMenu(string menu, string item)
+        {
+            Form.menuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == menu)
+                .DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == item).PerformClick();
+        }
+
+        internal static void ClickItem(ContextMenuStrip menu, string item)
+        {
+            menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == item).PerformClick();
         }
 
         internal static PieceOfPaper PaperNow
