@@ -55,7 +55,7 @@ namespace Paper.Tests
         }
 
         [Fact]
-        public void TheEditorsItemsChangeTheIconAndTheBackground()
+        public void TheEditorsItemsChangeTheIconAndOpenTheColourDialog()
         {
             StartProgram(WriteSamplePaper());
             string icon = Path.Combine(Folder, "big.png");
@@ -68,12 +68,15 @@ namespace Paper.Tests
             Assert.Equal(icon, Nodes[1].IconFilename);
             Assert.Equal(32, Nodes[1].IconWidth);
 
+            // Mono's colour dialog gives a transparent colour when OK is clicked before a colour
+            // is picked, so here the dialog is only opened and cancelled.
             ActionsForNode.EditNodeUnderMouse(1);
-            Dialogs.Answer("OK");
-            ClickItem(Form.contextMenuNode, "Background...");
-            Assert.Equal(Settings.ColorBackground.ToArgb(), Nodes[1].BackgroundColor.ToArgb());
+            Dialogs.Seen.Clear();
+            Dialogs.Answer("Cancel");
+            ClickItem(Form.contextMenuNode, "Colour...");
+            Assert.Equal(new[] { "Color" }, Dialogs.Seen);
             Assert.Equal(-1, Paper.CurrentEditedNodeIndex);
-            Assert.Equal(3, PieceOfPaperQueue.Queue.Count);
+            Assert.Equal(2, PieceOfPaperQueue.Queue.Count);
         }
 
         [Fact]

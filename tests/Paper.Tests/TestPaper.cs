@@ -35,6 +35,7 @@ namespace Paper.Tests
             Paper.CurrentEditedNodeIndex = -1;
             GraphicScreen.ZeroX = 0;
             GraphicScreen.ZeroY = 0;
+            DoubleClickCatcher.MouseDownOnEmpty();
         }
 
         internal FormMain StartProgram(string file = "")
