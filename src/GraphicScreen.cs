@@ -304,7 +304,7 @@ namespace Paper
                 comment = comment.Substring(0, Settings.CommentLengthInChars) + "...";
             }
             SizeF size = MeasureStringClassic(comment, Settings.DefaultFontForComment);
-            Rectangle rectangle = new Rectangle(node.SelectX + ZeroX, node.SelectY + node.SelectHeight + ZeroY + 4,
+            Rectangle rectangle = new Rectangle(node.SelectX + node.SelectWidth + ZeroX + 4, node.SelectY + ZeroY,
                 (int)size.Width + 6, (int)size.Height + 4);
             FillRectangle(g, Settings.ColorCommentBackground, rectangle);
             using (Pen pen = new Pen(Settings.ColorCommentBorder))

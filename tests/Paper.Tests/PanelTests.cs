@@ -33,8 +33,8 @@ namespace Paper.Tests
                 Assert.NotEqual(Settings.ColorBackground.ToArgb(), bitmap.GetPixel(210, 170).ToArgb());
                 Assert.Equal(Settings.ColorStatusForeground.ToArgb(), bitmap.GetPixel(root.StatusX + 10 + 30, root.StatusY + 20 + 1).ToArgb());
                 Assert.Equal(Settings.ColorCommentIcon.ToArgb(), bitmap.GetPixel(root.SelectX + 10 + root.SelectWidth - 4, root.SelectY + 20 + 4).ToArgb());
-                Assert.Equal(Settings.ColorCommentBackground.ToArgb(), bitmap.GetPixel(root.SelectX + 10 + (int)comment.Width + 4,
-                    root.SelectY + root.SelectHeight + 20 + 4 + (int)comment.Height + 2).ToArgb());
+                Assert.Equal(Settings.ColorCommentBackground.ToArgb(), bitmap.GetPixel(root.SelectX + root.SelectWidth + 14 + (int)comment.Width + 4,
+                    root.SelectY + 20 + (int)comment.Height + 2).ToArgb());
             }
         }
 
