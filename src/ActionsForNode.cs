@@ -241,10 +241,10 @@ namespace Paper
 
             String currentShortcutToFilename = Paper.CurrentPieceOfPaper.Nodes[Paper.CurrentEditedNodeIndex].ShortcutTo;
 
-            FileInfo currentIconFileInfo = new FileInfo(currentShortcutToFilename);
-
-            if (currentIconFileInfo.Exists)
+            // A node with no shortcut yet has no file to start from, and FileInfo throws on ""
+            if (File.Exists(currentShortcutToFilename))
             {
+                FileInfo currentIconFileInfo = new FileInfo(currentShortcutToFilename);
                 OpenFileDialogShortcut.InitialDirectory = currentIconFileInfo.DirectoryName;
                 OpenFileDialogShortcut.FileName = currentIconFileInfo.Name;
             }

@@ -52,6 +52,12 @@ namespace Paper.Tests
             ClickItem(Form.contextMenuNode, "Delete shortcut");
             Assert.Equal("", Nodes[1].ShortcutTo);
             Assert.Equal(70, Nodes[1].Status);
+
+            string file = WriteSamplePaper("target.paper");
+            Form.ProcessKey(Keys.F2);
+            Dialogs.Answer("Open", file);
+            ClickItem(Form.contextMenuNode, "Shortcut...");
+            Assert.Equal(file, Nodes[1].ShortcutTo);
         }
 
         [Fact]
