@@ -186,7 +186,7 @@ namespace Paper
             {
                 // Under Mono Ctrl+Enter types a character 13 too, whose KeyPress would close the
                 // editor of the sibling just made.
-                e.SuppressKeyPress = e.KeyCode == Keys.Return & e.Control;
+                e.SuppressKeyPress = e.KeyCode == Keys.Return && e.Control;
             };
             contextMenuTextBoxText.KeyPress += ActionsForNode.ContextMenuNodeTextBoxText_KeyPress;
             contextMenuTextBoxText.KeyUp += ActionsForNode.ContextMeunNodeTextBoxText_KeyUp;
@@ -300,7 +300,7 @@ namespace Paper
         void GiveKeysBackToPanel(ContextMenuStrip menu)
         {
             PropertyInfo keyboardCapture = typeof(Application).GetProperty("KeyboardCapture", BindingFlags.NonPublic | BindingFlags.Static);
-            if (keyboardCapture != null & keyboardCapture.GetValue(null, null) == menu)
+            if (keyboardCapture != null && keyboardCapture.GetValue(null, null) == menu)
             {
                 keyboardCapture.SetValue(null, null, null);
             }
@@ -367,7 +367,7 @@ namespace Paper
             {
                 ActionsForFile.OpenFileWithoutDialog(Settings.CommandLineArgument);
             }
-            else if (lastFile.Length > 0 & File.Exists(lastFile))
+            else if (lastFile.Length > 0 && File.Exists(lastFile))
             {
                 ActionsForFile.OpenFileWithoutDialog(lastFile);
             }
@@ -658,7 +658,7 @@ namespace Paper
             for (int i = 0; i < Paper.CurrentPieceOfPaper.CountOfNodes; i++)
             {
                 Node node = Paper.CurrentPieceOfPaper.Nodes[i];
-                if (node != null & GraphicScreen.PointBelongsToRectangle(node.X, node.Y, x1, y1, x2, y2))
+                if (node != null && GraphicScreen.PointBelongsToRectangle(node.X, node.Y, x1, y1, x2, y2))
                 {
                     node.IsSelected = true;
                 }
