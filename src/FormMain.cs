@@ -343,19 +343,7 @@ namespace Paper
             ActionsForLink.Initialize(contextMenuLink, fontDialog, colorDialog, toolStripLinkWidthComboBox);
             GraphicScreen.PanelGraphics = panelGraphics;
 
-            string errors;
-            try
-            {
-                errors = Settings.AssignGlobalVariablesFromXmlFile();
-            }
-            catch (Exception ex)
-            {
-                errors = ex.Message;
-            }
-            if (errors.Length > 0)
-            {
-                MessageBox.Show(errors, "Settings", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
+            ShowSettingsErrors(Settings.AssignGlobalVariablesFromXmlFile);
             toolStripMenuItemID.Visible = Settings.ShowID;
             // The wheel goes to the control that has the focus.
             ActiveControl = panelGraphics;
@@ -378,19 +366,28 @@ namespace Paper
             ActionsForFile.FileClose(e);
             if (!e.Cancel)
             {
-                string errors;
-                try
-                {
-                    errors = Settings.SaveSettingsToXmlFile();
-                }
-                catch (Exception ex)
-                {
-                    errors = ex.Message;
-                }
-                if (errors.Length > 0)
-                {
-                    MessageBox.Show(errors, "Settings", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
+                ShowSettingsErrors(Settings.SaveSettingsToXmlFile);
+            }
+        }
+
+        /// <summary>
+        /// Reads or writes the settings file and shows what went wrong, if anything; a missing
+        /// PaperSettings.xml.copy makes Settings throw.
+        /// </summary>
+        static void ShowSettingsErrors(Func<string> readOrWrite)
+        {
+            string errors;
+            try
+            {
+                errors = readOrWrite();
+            }
+            catch (Exception ex)
+            {
+                errors = ex.Message;
+            }
+            if (errors.Length > 0)
+            {
+                MessageBox.Show(errors, "Settings", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
