@@ -27,8 +27,7 @@ namespace Paper.Tests
         public void CutRemovesTheSelectedNodesThatPasteBrings()
         {
             StartProgram(WriteSamplePaper());
-            Mouse("MouseDown", MouseButtons.Left, 310, 220);
-            Mouse("MouseUp", MouseButtons.Left, 310, 220);
+            Click(MouseButtons.Left, 310, 220);
             Form.ProcessKey(Keys.Control | Keys.X);
             Assert.Equal(new[] { "Root" }, Nodes.Select(n => n.Text));
             Assert.Empty(Links);

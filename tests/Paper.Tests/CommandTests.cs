@@ -64,8 +64,7 @@ namespace Paper.Tests
         public void ArrowKeysMoveTheSelectionToTheNearestNodeThatWay()
         {
             StartProgram(WriteSamplePaper());
-            Mouse("MouseDown", MouseButtons.Left, 110, 120);
-            Mouse("MouseUp", MouseButtons.Left, 110, 120);
+            Click(MouseButtons.Left, 110, 120);
             Form.ProcessKey(Keys.Right);
             Assert.Equal(new[] { false, true }, Nodes.Select(n => n.IsSelected));
             Form.ProcessKey(Keys.Up);

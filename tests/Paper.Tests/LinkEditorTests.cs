@@ -12,8 +12,7 @@ namespace Paper.Tests
             int x = (int)(link.TextSelectX + link.TextSelectWidth / 2) + GraphicScreen.ZeroX;
             int y = (int)(link.TextSelectY + link.TextSelectHeight / 2) + GraphicScreen.ZeroY;
             Mouse("MouseMove", MouseButtons.None, x, y);
-            Mouse("MouseDown", MouseButtons.Right, x, y);
-            Mouse("MouseUp", MouseButtons.Right, x, y);
+            Click(MouseButtons.Right, x, y);
         }
 
         [Fact]

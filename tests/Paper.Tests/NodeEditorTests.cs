@@ -12,8 +12,7 @@ namespace Paper.Tests
         public void InsertAndCtrlEnterBuildATreeWhoseLabelsAreTypedInTheEditor()
         {
             StartProgram(WriteSamplePaper());
-            Mouse("MouseDown", MouseButtons.Left, 110, 120);
-            Mouse("MouseUp", MouseButtons.Left, 110, 120);
+            Click(MouseButtons.Left, 110, 120);
             Form.ProcessKey(Keys.Insert);
             Assert.True(Form.contextMenuNode.Visible);
             Form.contextMenuTextBoxText.Text = "First";
@@ -32,8 +31,7 @@ namespace Paper.Tests
         public void F2OpensTheEditorWhereStatusShortcutAndIDAreSet()
         {
             StartProgram(WriteSamplePaper());
-            Mouse("MouseDown", MouseButtons.Left, 310, 220);
-            Mouse("MouseUp", MouseButtons.Left, 310, 220);
+            Click(MouseButtons.Left, 310, 220);
             Form.ProcessKey(Keys.F2);
             Assert.Equal("Child", Form.contextMenuTextBoxText.Text);
             Assert.Equal("ID: n2", Form.toolStripMenuItemID.Text);
@@ -67,8 +65,7 @@ namespace Paper.Tests
             string icon = Path.Combine(Folder, "big.png");
             File.Copy(Path.Combine(Application.StartupPath, "Images", "{Hyperlink32}.png"), icon);
             Mouse("MouseMove", MouseButtons.None, 310, 220);
-            Mouse("MouseDown", MouseButtons.Right, 310, 220);
-            Mouse("MouseUp", MouseButtons.Right, 310, 220);
+            Click(MouseButtons.Right, 310, 220);
             Dialogs.Answer("Open", icon);
             ClickItem(Form.contextMenuNode, "Icon...");
             Assert.Equal(icon, Nodes[1].IconFilename);

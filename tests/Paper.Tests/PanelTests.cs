@@ -67,8 +67,7 @@ namespace Paper.Tests
             StartProgram(WriteSamplePaper());
             Drag(MouseButtons.Left, 250, 150, 400, 300);
             Assert.Equal(new[] { false, true }, Nodes.Select(n => n.IsSelected));
-            Mouse("MouseDown", MouseButtons.Left, 110, 120);
-            Mouse("MouseUp", MouseButtons.Left, 110, 120);
+            Click(MouseButtons.Left, 110, 120);
             Assert.Equal(new[] { true, false }, Nodes.Select(n => n.IsSelected));
         }
 
@@ -103,8 +102,7 @@ namespace Paper.Tests
                 Nodes[0].ShortcutTo = "/some where/file.txt";
                 for (int i = 0; i < 2; i++)
                 {
-                    Mouse("MouseDown", MouseButtons.Left, 110, 120);
-                    Mouse("MouseUp", MouseButtons.Left, 110, 120);
+                    Click(MouseButtons.Left, 110, 120);
                 }
                 for (int wait = 0; wait < 50 && !File.Exists(Path.Combine(Folder, "opened")); wait++)
                 {
@@ -115,8 +113,7 @@ namespace Paper.Tests
 
                 for (int i = 0; i < 2; i++)
                 {
-                    Mouse("MouseDown", MouseButtons.Left, 310, 220);
-                    Mouse("MouseUp", MouseButtons.Left, 310, 220);
+                    Click(MouseButtons.Left, 310, 220);
                 }
                 Assert.True(Form.contextMenuNode.Visible);
                 Assert.Equal("Child", Form.contextMenuTextBoxText.Text);
@@ -212,8 +209,7 @@ namespace Paper.Tests
         public void DeleteRemovesTheHoveredLinkElseTheSelectedNodes()
         {
             StartProgram(WriteSamplePaper());
-            Mouse("MouseDown", MouseButtons.Left, 310, 220);
-            Mouse("MouseUp", MouseButtons.Left, 310, 220);
+            Click(MouseButtons.Left, 310, 220);
             Mouse("MouseMove", MouseButtons.None, 210, 173);
             Form.ProcessKey(Keys.Delete);
             Assert.Empty(Links);

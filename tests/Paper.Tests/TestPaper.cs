@@ -72,6 +72,12 @@ namespace Paper.Tests
                 .Invoke(Form.panelGraphics, new object[] { new MouseEventArgs(button, 1, x, y, delta) });
         }
 
+        internal void Click(MouseButtons button, int x, int y)
+        {
+            Mouse("MouseDown", button, x, y);
+            Mouse("MouseUp", button, x, y);
+        }
+
         internal void Drag(MouseButtons button, int fromX, int fromY, int toX, int toY)
         {
             Mouse("MouseMove", MouseButtons.None, fromX, fromY);
