@@ -192,10 +192,7 @@ namespace Paper
             if (node.IsSelected)
             {
                 FillRectangle(g, Settings.ColorSelectedBackground, selectRectangle);
-                using (Pen pen = new Pen(Settings.ColorSelectedBorder))
-                {
-                    g.DrawRectangle(pen, selectRectangle);
-                }
+                DrawRectangle(g, Settings.ColorSelectedBorder, selectRectangle);
             }
             if (hover && Settings.UseHoverEffect && selectRectangle.Width > 0)
             {
@@ -246,10 +243,7 @@ namespace Paper
             g.DrawImage(IconsCollection.GetImage(node.IconFilename), iconRectangle);
             if (Paper.IsSchematicView)
             {
-                using (Pen pen = new Pen(Settings.ColorSmallNodeImage))
-                {
-                    g.DrawRectangle(pen, iconRectangle);
-                }
+                DrawRectangle(g, Settings.ColorSmallNodeImage, iconRectangle);
             }
 
             if (node.Status > 0)
@@ -259,20 +253,14 @@ namespace Paper
                     (int)(Settings.StatusWidth * scale), Math.Max(1, (int)(Settings.StatusHeight * scale)));
                 FillRectangle(g, Settings.ColorStatusForeground,
                     new Rectangle(status.X, status.Y, status.Width * Math.Min(node.Status, 100) / 100, status.Height));
-                using (Pen pen = new Pen(Settings.ColorStatusBorder))
-                {
-                    g.DrawRectangle(pen, status);
-                }
+                DrawRectangle(g, Settings.ColorStatusBorder, status);
             }
 
             if (!string.IsNullOrEmpty(node.Comment))
             {
                 Rectangle commentMark = new Rectangle(selectRectangle.Right - 7, selectRectangle.Top + 1, 6, 6);
                 FillRectangle(g, Settings.ColorCommentIcon, commentMark);
-                using (Pen pen = new Pen(Settings.ColorCommentIconBorder))
-                {
-                    g.DrawRectangle(pen, commentMark);
-                }
+                DrawRectangle(g, Settings.ColorCommentIconBorder, commentMark);
             }
 
             if (!string.IsNullOrEmpty(node.ShortcutTo))
@@ -307,13 +295,18 @@ namespace Paper
             Rectangle rectangle = new Rectangle(node.SelectX + node.SelectWidth + ZeroX + 4, node.SelectY + ZeroY,
                 (int)size.Width + 6, (int)size.Height + 4);
             FillRectangle(g, Settings.ColorCommentBackground, rectangle);
-            using (Pen pen = new Pen(Settings.ColorCommentBorder))
-            {
-                g.DrawRectangle(pen, rectangle);
-            }
+            DrawRectangle(g, Settings.ColorCommentBorder, rectangle);
             using (SolidBrush brush = new SolidBrush(Settings.ColorCommentText))
             {
                 g.DrawString(comment, Settings.DefaultFontForComment, brush, rectangle.X + 3, rectangle.Y + 2);
+            }
+        }
+
+        static void DrawRectangle(Graphics g, Color color, Rectangle rectangle)
+        {
+            using (Pen pen = new Pen(color))
+            {
+                g.DrawRectangle(pen, rectangle);
             }
         }
 
