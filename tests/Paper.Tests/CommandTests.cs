@@ -87,7 +87,7 @@ namespace Paper.Tests
             Dialogs.Seen.Clear();
             Dialogs.Answer("OK");
             ClickMenu("Help", "About");
-            Assert.Equal(new[] { "About MindMapPaper" }, Dialogs.Seen);
+            Assert.Equal(new[] { "About " + Settings.ApplicationName }, Dialogs.Seen);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Paper.Tests
         public void StartWithAFileShowsItsNameAndItsNodes()
         {
             StartProgram(WriteSamplePaper());
-            Assert.Equal("sample.paper - MindMapPaper", Form.Text);
+            Assert.Equal("sample.paper - " + Settings.ApplicationName, Form.Text);
             Assert.Equal(new[] { "Root", "Child" }, Nodes.Select(n => n.Text));
             Assert.Single(Links);
             Assert.Equal(10, GraphicScreen.ZeroX);
@@ -25,7 +25,7 @@ namespace Paper.Tests
             StartProgram();
             Dialogs.Answer("Open", file);
             Assert.True(Form.ProcessKey(Keys.Control | Keys.O));
-            Assert.Equal("sample.paper - MindMapPaper", Form.Text);
+            Assert.Equal("sample.paper - " + Settings.ApplicationName, Form.Text);
             Assert.Equal(2, Nodes.Length);
         }
 
@@ -42,7 +42,7 @@ namespace Paper.Tests
             saved.XmlResolver = null;
             saved.Load(file);
             Assert.Equal(3, saved.GetElementsByTagName("node").Count);
-            Assert.Equal("sample.paper - MindMapPaper", Form.Text);
+            Assert.Equal("sample.paper - " + Settings.ApplicationName, Form.Text);
         }
 
         [Fact]
@@ -51,7 +51,7 @@ namespace Paper.Tests
             StartProgram(WriteSamplePaper());
             Form.ProcessKey(Keys.Control | Keys.N);
             Assert.Empty(Nodes);
-            Assert.Equal("Untitled - MindMapPaper", Form.Text);
+            Assert.Equal("Untitled - " + Settings.ApplicationName, Form.Text);
             Assert.Equal("", Settings.CurrentFilename);
         }
 
@@ -87,7 +87,7 @@ namespace Paper.Tests
             Form.menuStrip.Items.OfType<ToolStripMenuItem>().First().DropDownItems.OfType<ToolStripMenuItem>()
                 .First(i => i.Text.StartsWith("Save As with")).PerformClick();
 
-            Assert.Equal("copy.paper - MindMapPaper", Form.Text);
+            Assert.Equal("copy.paper - " + Settings.ApplicationName, Form.Text);
             Assert.True(File.Exists(Path.Combine(copyFolder, "star.png")));
             Assert.Contains("icon=\"star.png\"", File.ReadAllText(copy));
             Directory.Delete(iconFolder, true);

@@ -23,7 +23,7 @@ namespace Paper.Tests
             StartProgram();
             Assert.Equal(File.ReadAllText(Path.Combine(System.Windows.Forms.Application.StartupPath, "PaperSettings.xml.copy")),
                 File.ReadAllText(SettingsFile));
-            Assert.Equal("Untitled - MindMapPaper", Form.Text);
+            Assert.Equal("Untitled - " + Settings.ApplicationName, Form.Text);
         }
 
         [Fact]
@@ -39,7 +39,7 @@ namespace Paper.Tests
             Paper.CurrentPieceOfPaper = null;
             StartProgram();
 
-            Assert.Equal("sample.paper - MindMapPaper", Form.Text);
+            Assert.Equal("sample.paper - " + Settings.ApplicationName, Form.Text);
             Assert.Equal(file, Settings.CurrentFilename);
             Assert.Equal(7, Settings.GridStep);
             Assert.Equal(12, Settings.DefaultFont.Size);

@@ -19,7 +19,7 @@ namespace Paper.Tests
 
         protected static string SettingsFile
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MindMapPaper", "PaperSettings.xml"); }
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Settings.ApplicationName, "PaperSettings.xml"); }
         }
 
         protected TestPaper()

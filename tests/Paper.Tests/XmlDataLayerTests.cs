@@ -57,7 +57,7 @@ namespace Paper.Tests
             Dialogs.Answer("OK");
             ActionsForFile.OpenFileWithoutDialog(file);
             Assert.Equal(new[] { "Error" }, Dialogs.Seen);
-            Assert.Equal("Untitled - MindMapPaper", Form.Text);
+            Assert.Equal("Untitled - " + Settings.ApplicationName, Form.Text);
             Assert.Equal("", Settings.CurrentFilename);
         }
 
