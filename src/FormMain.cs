@@ -211,10 +211,14 @@ namespace Paper
             };
             contextMenuTextBoxStatus.KeyDown += ActionsForNode.ContextMenuNodeTextBoxStatus_KeyDown;
             contextMenuTextBoxStatus.KeyPress += ActionsForNode.ContextMenuTextBoxStatus_KeyPress;
+            // Under Mono, Enter in the status box under the mouse clicks its item: the editor closes
+            // before any KeyPress and keeps the edited node. The edit ends here, as Enter in the label box ends it.
+            contextMenuTextBoxStatus.Click += delegate { ActionsForNode.CancelEditNode(); };
 
             contextMenuTextBoxShortcut.Size = new Size(250, 23);
             contextMenuTextBoxShortcut.TextChanged += delegate { ActionsForNode.SubmitShortcutChanges(); };
-            contextMenuTextBoxShortcut.Enter += delegate { ActionsForNode.PrepareContextMenuTextBoxShortcut(); };
+            // Mono raises no Enter for the box; its text box's GotFocus comes on a click or Tab.
+            contextMenuTextBoxShortcut.TextBox.GotFocus += delegate { ActionsForNode.PrepareContextMenuTextBoxShortcut(); };
             contextMenuTextBoxShortcut.Click += delegate { ActionsForNode.PrepareContextMenuTextBoxShortcut(); };
             contextMenuTextBoxShortcut.KeyDown += delegate(object sender, KeyEventArgs e)
             {

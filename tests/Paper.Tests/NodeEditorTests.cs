@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -56,6 +57,38 @@ namespace Paper.Tests
             Dialogs.Answer("Open", file);
             ClickItem(Form.contextMenuNode, "Shortcut...");
             Assert.Equal(file, Nodes[1].ShortcutTo);
+        }
+
+        [Fact]
+        public void AShortcutTypedIntoTheClickedBoxIsSaved()
+        {
+            StartProgram(WriteSamplePaper());
+            Mouse("MouseMove", MouseButtons.None, 310, 220);
+            Click(MouseButtons.Right, 310, 220);
+            TextBox box = Form.contextMenuTextBoxShortcut.TextBox;
+            // A click focuses the box and puts the caret in it, where the typed text goes.
+            box.Focus();
+            Application.DoEvents();
+            box.Select(3, 0);
+            box.SelectedText = "/tmp/notes.txt";
+            KeyDown(Form.contextMenuTextBoxShortcut, Keys.Return);
+            Assert.Equal("/tmp/notes.txt", Nodes[1].ShortcutTo);
+        }
+
+        [Fact]
+        public void EnterInTheStatusBoxEndsTheEditSoANewNodeLeavesTheNodeAsItWas()
+        {
+            StartProgram(WriteSamplePaper());
+            Mouse("MouseMove", MouseButtons.None, 310, 220);
+            Click(MouseButtons.Right, 310, 220);
+            // The mouse over the box selects its item, so Mono's menu takes the Enter.
+            Form.contextMenuTextBoxStatus.Select();
+            Form.contextMenuTextBoxStatus.Text = "40";
+            Message enter = Message.Create(Form.contextMenuNode.Handle, 0x100, (IntPtr)Keys.Return, IntPtr.Zero);
+            Form.contextMenuNode.PreProcessMessage(ref enter);
+            Assert.False(Form.contextMenuNode.Visible);
+            Mouse("MouseDoubleClick", MouseButtons.Left, 500, 400);
+            Assert.Equal(new object[] { "Child", 40 }, new object[] { Nodes[1].Text, Nodes[1].Status });
         }
 
         [Fact]
