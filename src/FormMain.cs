@@ -211,9 +211,10 @@ namespace Paper
             };
             contextMenuTextBoxStatus.KeyDown += ActionsForNode.ContextMenuNodeTextBoxStatus_KeyDown;
             contextMenuTextBoxStatus.KeyPress += ActionsForNode.ContextMenuTextBoxStatus_KeyPress;
-            // Under Mono, Enter in the status box under the mouse clicks its item: the editor closes
-            // before any KeyPress and keeps the edited node. The edit ends here, as Enter in the label box ends it.
+            // Under Mono, Enter in the label or status box under the mouse clicks its item: the editor
+            // closes before any KeyPress and keeps the edited node. The edit ends here, as KeyPress ends it.
             contextMenuTextBoxStatus.Click += delegate { ActionsForNode.CancelEditNode(); };
+            contextMenuTextBoxText.Click += delegate { ActionsForNode.CancelEditNode(); };
 
             contextMenuTextBoxShortcut.Size = new Size(250, 23);
             contextMenuTextBoxShortcut.TextChanged += delegate { ActionsForNode.SubmitShortcutChanges(); };
