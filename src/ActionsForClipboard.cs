@@ -33,10 +33,17 @@ namespace Paper
                 }
 
                 // Cut sets the text once, without the retry loop; the selected nodes are deleted
-                // only after the XML has been put on the clipboard.
-                Clipboard.SetText(XmlDataLayer.GetNodesInXmlFromPaper(true, false));
-                Paper.CurrentPieceOfPaper.DeleteAllSelectedNodes();
-                PieceOfPaperQueue.Add();
+                // only after the XML has been put on the clipboard, and a failure is shown.
+                try
+                {
+                    Clipboard.SetText(XmlDataLayer.GetNodesInXmlFromPaper(true, false));
+                    Paper.CurrentPieceOfPaper.DeleteAllSelectedNodes();
+                    PieceOfPaperQueue.Add();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Error");
+                }
 
                 if (isSchematicView)
                 {

@@ -68,6 +68,7 @@ namespace Paper
 					else if (Dr == System.Windows.Forms.DialogResult.Yes)
 					{
 						FileSave(false);
+						if (PieceOfPaperQueue.Pointer > 0) return; // not saved: the paper stays
 					}
 				}
 				// and delete current paper
@@ -99,7 +100,6 @@ namespace Paper
 			if (Settings.CurrentFilename == "")
 			{
 				FileSaveAs(false);
-				return;
 			}
 			else
 			{
@@ -116,7 +116,6 @@ namespace Paper
 							System.Windows.Forms.MessageBox.Show("`" + ActionsForFile.CurrentFilename
 								+ "` saved successful.", "Info", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
 						}
-						return;
 					}
 					else
 					{
@@ -154,7 +153,6 @@ namespace Paper
 					{
 						PieceOfPaperQueue.Clear();
 						PieceOfPaperQueue.Add();
-						return;
 					}
 					else
 					{
@@ -186,6 +184,7 @@ namespace Paper
 				else if (Dr == System.Windows.Forms.DialogResult.Yes)
 				{
 					FileSave(false);
+					if (PieceOfPaperQueue.Pointer > 0) return; // not saved: the paper stays
 				}
 			}
 			if (OpenFileDialogOpenXml.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -197,6 +196,7 @@ namespace Paper
 		public static bool OpenFileWithoutDialog(String Filename)
 		{
 			String OldFilename = Settings.CurrentFilename;
+			PieceOfPaper OldPaper = Paper.CurrentPieceOfPaper;
 			try
 			{
 				AssignCurrentFullFilename(Filename);
@@ -220,12 +220,16 @@ namespace Paper
 				{
 					System.Windows.Forms.MessageBox.Show(XmlDataLayer.lastError, "Error",
 						System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+				}
+				if (Paper.CurrentPieceOfPaper == OldPaper) // Nothing opened: the old paper keeps its name
+				{
 					AssignCurrentFullFilename(OldFilename);
 				}
 				return true;
 			}
 			catch (Exception Ex)
 			{
+				if (Paper.CurrentPieceOfPaper == OldPaper) AssignCurrentFullFilename(OldFilename);
 				string ErrString = "Error opening file " + Filename;
 				System.Windows.Forms.MessageBox.Show(ErrString + Ex.Message, "Error",
 					System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -247,6 +251,8 @@ namespace Paper
 			if (Dr == System.Windows.Forms.DialogResult.Yes)
 			{
 				FileSave(false);
+				// not saved: the window stays open with the changes
+				e.Cancel = PieceOfPaperQueue.Pointer > 0 || PieceOfPaperQueue.Queue.Count > 1;
 			}
 			else if (Dr == System.Windows.Forms.DialogResult.Cancel)
 			{

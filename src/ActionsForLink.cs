@@ -4,7 +4,7 @@
  * methods use the menu, font dialog, colour picker and width combo box it stores. Menu actions
  * target CurrentLinkIndexForContextMenu, which the caller sets before showing the menu. The hover
  * actions and both ChangeLinkWidth overloads use Paper.CurrentHoverLinkIndex instead. Opening the
- * menu saves the text box content in previousText, and CloseContextMenu compares the link's text
+ * menu saves the link's text in previousText, and CloseContextMenu compares the link's text
  * with it to decide whether to call PieceOfPaperQueue.Add.
  */
 using System;
@@ -31,7 +31,7 @@ namespace Paper
         static ColorPickerDialog colorDialog;
         static ToolStripComboBox toolStripLinkWidthComboBox;
         /// <summary>
-        /// Text box content captured when the menu opens; TextChanged compares the link's current
+        /// The link's text captured when the menu opens; TextChanged compares the link's current
         /// text against it.
         /// </summary>
         static string previousText = string.Empty;
@@ -245,8 +245,8 @@ namespace Paper
             // two characters backslash and n, because the box holds a single line.
             toolStripTextBox.Text = Paper.CurrentPieceOfPaper.Links[CurrentLinkIndexForContextMenu].Text.Replace("\n", "\\n");
             toolStripLinkWidthComboBox.Text = link.LinkWidth.ToString();
-            // previousText keeps the escaped form shown in the box, not the link's raw text.
-            previousText = toolStripTextBox.Text;
+            // previousText keeps the link's raw text, which TextChanged compares with.
+            previousText = link.Text;
             toolStripTextBox.Focus();
         }
 
@@ -296,7 +296,7 @@ namespace Paper
             if (Paper.IsSchematicView)
             {
                 fontDialog1.Font = new Font(fontDialog1.Font.Name,
-                    fontDialog1.Font.Size * Settings.ZoomOutMultiply);
+                    fontDialog1.Font.Size * Settings.ZoomOutMultiply, fontDialog1.Font.Style);
             }
             if (fontDialog1.ShowDialog() != DialogResult.Cancel)
             {
@@ -304,7 +304,7 @@ namespace Paper
                 if (Paper.IsSchematicView)
                 {
                     link.Font = new Font(link.Font.Name,
-                        link.Font.Size * Settings.ZoomInMultiply);
+                        link.Font.Size * Settings.ZoomInMultiply, link.Font.Style);
                 }
                 // The caption's size depends on the font, so the link's dependent coordinates are
                 // recomputed before the change is recorded.
@@ -378,9 +378,9 @@ namespace Paper
             else
                 newSize -= Settings.FontIncrement;
 
-            // A decrease that would go below zero is ignored. For example, size 1 with an
-            // increment of 2 gives -1 and leaves the font unchanged.
-            if (newSize < 0)
+            // A decrease that would reach zero or go below is ignored. For example, size 2 with an
+            // increment of 2 gives 0 and leaves the font unchanged.
+            if (newSize <= 0)
                 return;
 
             // The new Font keeps the family and the style returned by GetFontStyleForFont. For
@@ -419,14 +419,15 @@ namespace Paper
                 return;
 
             
-            // Changes the hover link's width by Settings.LinkWidthIncrement and redraws the
-            // screen.
+            // Changes the hover link's width by Settings.LinkWidthIncrement, redraws the screen
+            // and records the change.
             if (increase)
                 link.LinkWidth += Settings.LinkWidthIncrement;
             else
                 link.LinkWidth -= Settings.LinkWidthIncrement;
 
             GraphicScreen.RenderScreen();
+            PieceOfPaperQueue.Add();
         }
     }
 }

@@ -157,7 +157,7 @@ namespace Paper
 
             if (Paper.IsSchematicView)
             {
-                fontDialog1.Font = new Font(fontDialog1.Font.Name, fontDialog1.Font.Size * Settings.ZoomOutMultiply);
+                fontDialog1.Font = new Font(fontDialog1.Font.Name, fontDialog1.Font.Size * Settings.ZoomOutMultiply, fontDialog1.Font.Style);
             }
 
             if (fontDialog1.ShowDialog() != DialogResult.Cancel)
@@ -172,7 +172,8 @@ namespace Paper
                         new Font
                         (
                             Paper.CurrentPieceOfPaper.Nodes[Paper.CurrentEditedNodeIndex].TextFont.Name,
-                            Paper.CurrentPieceOfPaper.Nodes[Paper.CurrentEditedNodeIndex].TextFont.Size * Settings.ZoomInMultiply
+                            Paper.CurrentPieceOfPaper.Nodes[Paper.CurrentEditedNodeIndex].TextFont.Size * Settings.ZoomInMultiply,
+                            Paper.CurrentPieceOfPaper.Nodes[Paper.CurrentEditedNodeIndex].TextFont.Style
                         );
                 }
 
@@ -499,7 +500,6 @@ namespace Paper
 
             if (e.KeyCode == Keys.Escape)
             {
-                MessageBox.Show("Esc");
                 CancelEditNode();
                 return;
             }
@@ -507,7 +507,6 @@ namespace Paper
 
             if (e.KeyCode == Keys.Tab)
             {
-                MessageBox.Show("TAB");
                 int currentEditedNodeIndex = Paper.CurrentEditedNodeIndex;
 
                 String currentEditedNodeID = Paper.CurrentPieceOfPaper.Nodes[currentEditedNodeIndex].ID;
@@ -833,6 +832,8 @@ namespace Paper
 
             ContextMenuNode.Show(GraphicScreen.PanelGraphics, ContextMenuXY.X, ContextMenuXY.Y);
 
+            // The boxes' TextChanged handlers write to the edited node, so it is this node before they are filled
+            Paper.CurrentEditedNodeIndex = CurrentNodeIndexUnderMouse;
             FillContextMenu(CurrentNodeIndexUnderMouse);
 
 

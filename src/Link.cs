@@ -108,8 +108,8 @@ namespace Paper
 		{
 			get
 			{
-				float penWidth = PenForLinkEnd.Width;
-				int penColorAlpha = PenForLinkEnd.Color.A - 50;
+				float penWidth = GetPenWidthByLinkWidth(LinkWidth);
+				int penColorAlpha = GetPenColorByLinkWidth(LinkWidth, Settings.ColorLinkEnd).A - 50;
 				// Normalize alpha value.
 				if (penColorAlpha < 10)
 				{
@@ -157,7 +157,7 @@ namespace Paper
 		{
 			get
 			{
-				int alpha = DefaultPenForLinkBegin.Color.A - 50;
+				int alpha = GetPenColorByLinkWidth(Settings.DefaultLinkWidth, Settings.ColorLinkBegin).A - 50;
 				if (alpha < 10)
 				{
 					alpha = 10;
@@ -273,7 +273,10 @@ namespace Paper
 			{
 				addition = GraphicScreen.MeasureStringNew("!", Font).Width;
 			}
-			addition = Font.Size * 0.5f;
+			else
+			{
+				addition = Font.Size * 0.5f;
+			}
 			TextX = resX + addition;
 			TextY = resY - stringSize.Height * 0.5f;
 			// Update selection area:

@@ -345,9 +345,10 @@ namespace Paper
             bool IsChanged = false;
             // Snaps each coordinate to the nearest grid line, with exact halves rounding down.
             // With GridStep 10, NewX 37 has remainder 7, which is above 5, so X becomes 40. NewX
-            // 35 has remainder 5, which is not above 5, so X becomes 30.
-            int gridBeginX = Convert.ToInt32(NewX) % Convert.ToInt32(GridStep);
-            int gridBeginY = Convert.ToInt32(NewY) % Convert.ToInt32(GridStep);
+            // 35 has remainder 5, which is not above 5, so X becomes 30. The remainder is taken
+            // from the grid line below, so NewX -7 has remainder 3 and X becomes -10.
+            int gridBeginX = (Convert.ToInt32(NewX) % Convert.ToInt32(GridStep) + GridStep) % GridStep;
+            int gridBeginY = (Convert.ToInt32(NewY) % Convert.ToInt32(GridStep) + GridStep) % GridStep;
             int gridNodeX = NewX - gridBeginX;
             int gridNodeY = NewY - gridBeginY;
             if (gridBeginX > GridStep / 2)

@@ -25,13 +25,16 @@ namespace Paper
 					if (CurrentPieceOfPaper.GetNodeIndexByID(node.ID) >= 0)
 					{
 						// совпал ID номер!
+						string NewID = CurrentPieceOfPaper.GetNextNodeID();
 						while(true)
 						{
 							// нужно его поменять!
-							if (pop.ChangeIDForNodeAndLinks(node.ID, CurrentPieceOfPaper.GetNextNodeID() ) == true)
+							if (pop.ChangeIDForNodeAndLinks(node.ID, NewID) == true)
 							{
 								break;
 							}
+							// the piece holds that ID too: the next number is tried
+							NewID = "n" + (System.Convert.ToInt32(NewID.Remove(0, 1)) + 1);
 						}
 					}
 					// добавляем ноду.

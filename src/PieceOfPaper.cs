@@ -186,7 +186,7 @@ namespace Paper
 				{
 					if (Links[i].ToNodeID == StringID)
 					{
-						return i;
+						return GetNodeIndexByID(Links[i].FromNodeID);
 					}
 				}
 			}
@@ -533,7 +533,7 @@ namespace Paper
 
 		public Node GetNodeByID(string cNodeID)
 		{
-			return Paper.CurrentPieceOfPaper.Nodes[Paper.CurrentPieceOfPaper.GetNodeIndexByID(cNodeID)];
+			return Nodes[GetNodeIndexByID(cNodeID)];
 		}
 
 		public int GetRealCountOfLinks()

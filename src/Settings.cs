@@ -816,10 +816,10 @@ namespace Paper
                                     ColorRectangleForSelect = Color.FromArgb(Convert.ToInt32(val), ColorRectangleForSelect);
                                     break;
                                 case "ColorLinkBegin":
-                                    ColorLinkBegin = ColorTranslator.FromHtml(val);
+                                    ColorLinkBegin = Color.FromArgb(ColorLinkBegin.A, ColorTranslator.FromHtml(val));
                                     break;
                                 case "ColorLinkEnd":
-                                    ColorLinkEnd = ColorTranslator.FromHtml(val);
+                                    ColorLinkEnd = Color.FromArgb(ColorLinkEnd.A, ColorTranslator.FromHtml(val));
                                     break;
                                 case "ColorLinkHoverBegin":
                                     ColorLinkHoverBegin = ColorTranslator.FromHtml(val);
@@ -834,7 +834,7 @@ namespace Paper
                                     ColorLinkHoverEnd = Color.FromArgb(Convert.ToInt32(val), ColorLinkHoverEnd);
                                     break;
                                 case "ColorArrow":
-                                    ColorArrow = ColorTranslator.FromHtml(val);
+                                    ColorArrow = Color.FromArgb(ColorArrow.A, ColorTranslator.FromHtml(val));
                                     break;
                                 case "ColorSmallNodeImage":
                                     ColorSmallNodeImage = ColorTranslator.FromHtml(val);

@@ -122,7 +122,7 @@ using System.Xml;
 
 					// -3, to leave space for 3 dots, will change '\' we are currently at
 					if (newFilenameLength >= (maxChars-3)) {
-						if (canCheckForDoubleSlash) {
+						if (canCheckForDoubleSlash && (character=='\\' || character=='/')) {
 							if (newFilenameLength < filenameWithPath.Length) return visibleFilename + "..\\" + fileInfo.Name;
 							else return filenameWithPath;
 						}
@@ -161,10 +161,10 @@ using System.Xml;
 		/// </summary>
 		/// <param name="maxCharsLength">Max chars in one line</param>
 		/// <param name="text">Text for warping</param>
-		/// <param name="clearNewLineBeforeStart">Remove all the existing new lines before start to process</param>
+		/// <param name="clearNewLineBeforeStart">Turn all the existing new lines into spaces before start to process</param>
 		/// <returns></returns>
 		public static string GetStringWithWordWrap (int maxCharsLength, string text, bool clearNewLineBeforeStart) {
-			if (clearNewLineBeforeStart) text = text.Replace ("\n", "");
+			if (clearNewLineBeforeStart) text = text.Replace (" \n", " ").Replace ("\n", " ");
 			return GetStringWithWordWrap (maxCharsLength, text);
 		}
 
@@ -248,8 +248,8 @@ using System.Xml;
 			if (!returnedValueA.HasValue) return returnedValueB.Value;
 			if (!returnedValueB.HasValue) return returnedValueA.Value;
 			
-			// return smaller value
-			if (returnedValueA < returnedValueB) return returnedValueA.Value;
+			// return the value smaller in size
+			if (Math.Abs(returnedValueA.Value) < Math.Abs(returnedValueB.Value)) return returnedValueA.Value;
 			return returnedValueB.Value;
 		}
 		
@@ -257,7 +257,7 @@ using System.Xml;
 			if (!ignoreCase) return line.Replace (oldText, newText);
 			StringBuilder sb = new StringBuilder ();
 			for (int i=0; i<line.Length; i++) {
-				if (line.Length - i >= oldText.Length && line.Substring (i, oldText.Length).ToLower () == oldText.ToLower ()) {
+				if (oldText.Length > 0 && line.Length - i >= oldText.Length && line.Substring (i, oldText.Length).ToLower () == oldText.ToLower ()) {
 					sb.Append (newText);
 					i = i + oldText.Length - 1;
 				} else sb.Append (line[i]);

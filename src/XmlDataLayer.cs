@@ -301,7 +301,7 @@ namespace Paper
 					}
 					catch(Exception e)
 					{
-                        lastError += "Error in `" + nwNode.Attributes["id"].Value + "` node : " + e.Message + "\n";                            
+                        lastError += "Error in `" + (nwNode.Attributes["id"] == null ? "" : nwNode.Attributes["id"].Value) + "` node : " + e.Message + "\n";                            
 					}
 					// ошибка достачи из ХМЛ
 				}
@@ -335,11 +335,15 @@ namespace Paper
 							string filePath = GetFilePath(icoFilename);	
 							string filenameOnly = Path.GetFileName(icoFilename);
 							// если файла нет рядом с документом, копируем
-							if (string.IsNullOrEmpty(filenameOnly) == false && File.Exists(paperPath + "\\" + filenameOnly) == false)
+							try
 							{
-								File.Copy(icoFilename, paperPath + "\\" + filenameOnly);
+								if (string.IsNullOrEmpty(filenameOnly) == false && File.Exists(paperPath + "\\" + filenameOnly) == false)
+								{
+									File.Copy(icoFilename, paperPath + "\\" + filenameOnly);
+								}
+								icoFilename = filenameOnly;
 							}
-							icoFilename = filenameOnly;
+							catch { } // an icon that can't be copied keeps its own path
 						}
 						else
 						{
