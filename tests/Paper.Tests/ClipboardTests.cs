@@ -21,6 +21,13 @@ namespace Paper.Tests
             Assert.Equal(new[] { 400, 300, 600, 400 }, new[] { Nodes[2].X, Nodes[2].Y, Nodes[3].X, Nodes[3].Y });
             Assert.Contains(Links, l => l.FromNodeID == "n3" && l.ToNodeID == "n4" && l.Text == "leads");
             Assert.Equal(1, PieceOfPaperQueue.Pointer);
+
+            // Pasted nodes whose new ID the pasted nodes hold already take the next free one.
+            Clipboard.SetText("<node id=\"n1\" icon=\"GrayDot2.png\" x=\"0\" y=\"0\" status=\"0\"><text>A</text><link to=\"n5\"/></node>"
+                + "<node id=\"n5\" icon=\"GrayDot2.png\" x=\"0\" y=\"50\" status=\"0\"><text>B</text></node>");
+            Form.ProcessKey(Keys.Control | Keys.V);
+            Assert.Equal(new[] { "n1", "n2", "n3", "n4", "n6", "n5" }, Nodes.Select(n => n.ID));
+            Assert.Contains(Links, l => l.FromNodeID == "n6" && l.ToNodeID == "n5");
         }
 
         [Fact]

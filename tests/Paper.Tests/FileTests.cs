@@ -72,6 +72,40 @@ namespace Paper.Tests
         }
 
         [Fact]
+        public void ASaveCancelledAfterYesKeepsTheUnsavedPaperAndTheWindow()
+        {
+            StartProgram();
+            GraphicScreen.CreateNodeUnderMouse(false);
+            PieceOfPaperQueue.Add();
+            // Yes asks for a file name; the save dialog is left to the watchdog, which cancels it.
+            Dialogs.Answer("Yes");
+            Form.ProcessKey(Keys.Control | Keys.N);
+            Assert.Single(Nodes);
+            Dialogs.Answer("Yes");
+            Form.Close();
+            Assert.False(Form.IsDisposed);
+            Dialogs.Answer("No");
+            Form.Close();
+        }
+
+        [Fact]
+        public void AFileThatOpensNoNodesLeavesTheOpenPaperUnderItsOwnName()
+        {
+            string file = WriteSamplePaper();
+            StartProgram(file);
+            string empty = Path.Combine(Folder, "empty.paper");
+            File.WriteAllText(empty, "<paper x=\"0\" y=\"0\"></paper>");
+            string other = Path.Combine(Folder, "other.paper");
+            File.WriteAllText(other, "<notes/>");
+            ActionsForFile.OpenFileWithoutDialog(empty);
+            Dialogs.Answer("OK");
+            ActionsForFile.OpenFileWithoutDialog(other);
+            Assert.Equal("sample.paper - " + Settings.ApplicationName, Form.Text);
+            Assert.Equal(file, Settings.CurrentFilename);
+            Assert.Equal(2, Nodes.Length);
+        }
+
+        [Fact]
         public void SaveAsWithImagesCopiesTheIconsAndTheCopyOpensWithThem()
         {
             string iconFolder = Path.Combine(Folder, "icons");
@@ -79,6 +113,11 @@ namespace Paper.Tests
             File.Copy(Path.Combine(Application.StartupPath, "Images", "FileExtensions", "{Folder32}.png"), Path.Combine(iconFolder, "star.png"));
             StartProgram(WriteSamplePaper());
             Assert.True(Nodes[1].ChangeIcon(Path.Combine(iconFolder, "star.png")));
+            // An icon file that is gone by the time of saving keeps its path, and the rest is saved.
+            string gone = Path.Combine(iconFolder, "gone.png");
+            File.Copy(Path.Combine(iconFolder, "star.png"), gone);
+            Assert.True(Nodes[0].ChangeIcon(gone));
+            File.Delete(gone);
             string copyFolder = Path.Combine(Folder, "copy");
             Directory.CreateDirectory(copyFolder);
             string copy = Path.Combine(copyFolder, "copy.paper");
@@ -90,6 +129,7 @@ namespace Paper.Tests
             Assert.Equal("copy.paper - " + Settings.ApplicationName, Form.Text);
             Assert.True(File.Exists(Path.Combine(copyFolder, "star.png")));
             Assert.Contains("icon=\"star.png\"", File.ReadAllText(copy));
+            Assert.Contains("icon=\"" + gone + "\"", File.ReadAllText(copy));
             Directory.Delete(iconFolder, true);
             Assert.True(ActionsForFile.OpenFileWithoutDialog(copy));
             Assert.Equal(Path.Combine(copyFolder, "star.png"), Path.GetFullPath(Nodes[1].IconFilename.Replace('\\', '/')));

@@ -61,6 +61,17 @@ namespace Paper.Tests
             Assert.Equal(Settings.DefaultLinkFont.Size + Settings.FontIncrement, Links[0].Font.Size);
             Assert.Equal(5, Links[0].LinkWidth);
             Assert.Equal(Settings.DefaultFont.Size, Nodes[0].TextFont.Size);
+            PieceOfPaperQueue.Undo();
+            Assert.Equal(new object[] { 10, Settings.DefaultLinkFont.Size + Settings.FontIncrement },
+                new object[] { Links[0].LinkWidth, Links[0].Font.Size });
+
+            // A font as small as the increment keeps its size.
+            link = Links[0];
+            link.Font = new System.Drawing.Font(link.Font.FontFamily, Settings.FontIncrement);
+            link.AssignAllDependentCoordinates();
+            Mouse("MouseMove", MouseButtons.None, (int)link.TextSelectX + 12, (int)link.TextSelectY + 22);
+            Form.ProcessKey(Keys.Control | Keys.OemMinus);
+            Assert.Equal(Settings.FontIncrement, Links[0].Font.Size);
         }
     }
 }

@@ -116,6 +116,18 @@ namespace Paper.Tests
         }
 
         [Fact]
+        public void TheFontDialogKeepsTheStyleOfTheNodeInSchematicView()
+        {
+            StartProgram(WriteSamplePaper());
+            Nodes[1].TextFont = new Font(Nodes[1].TextFont, FontStyle.Bold | FontStyle.Italic);
+            ClickMenu("View", "Schematic");
+            ActionsForNode.EditNodeUnderMouse(1);
+            Dialogs.Answer("OK");
+            ClickItem(Form.contextMenuNode, "Font...");
+            Assert.Equal(FontStyle.Bold | FontStyle.Italic, Nodes[1].TextFont.Style);
+        }
+
+        [Fact]
         public void TheCommentWindowEditsTheCommentThatIsSavedAndShownOnHover()
         {
             string file = WriteSamplePaper();

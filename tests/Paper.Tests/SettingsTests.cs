@@ -50,10 +50,12 @@ namespace Paper.Tests
         public void AValueThatCannotBeReadIsNamedAndTheOthersStillApply()
         {
             StartProgram();
-            EditSettings("GridStep", "seven", "GridStepSmall", "3", "ColorBackground", "#102030", "ColorBackgroundAlpha", "128");
+            EditSettings("GridStep", "seven", "GridStepSmall", "3", "ColorBackground", "#102030", "ColorBackgroundAlpha", "128",
+                "LinkBreakCoef", "-0,5");
             string errors = Settings.AssignGlobalVariablesFromXmlFile();
             Assert.Contains("GridStep = seven", errors);
             Assert.Equal(3, Settings.GridStepSmall);
+            Assert.Equal(-0.5f, Settings.LinkBreakCoef);
             Assert.Equal(System.Drawing.Color.FromArgb(128, 0x10, 0x20, 0x30).ToArgb(), Settings.ColorBackground.ToArgb());
         }
     }
