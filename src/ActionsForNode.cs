@@ -518,7 +518,7 @@ namespace Paper
 
             }
         }
-        internal static void ContextMeunNodeTextBoxText_KeyUp(object sender, KeyEventArgs e)
+        internal static void ContextMenuNodeTextBoxText_KeyUp(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Escape)
             {
@@ -933,7 +933,7 @@ namespace Paper
 
 
 
-        public static void SwitchFotntStyleForSelectedNodes(bool SwitchBold, bool SwitchItalic, bool SwitchUnderline, bool SwitchStrikeout)
+        public static void SwitchFontStyleForSelectedNodes(bool SwitchBold, bool SwitchItalic, bool SwitchUnderline, bool SwitchStrikeout)
         {
 
             int countOfSelectedNodes = Paper.CurrentPieceOfPaper.GetCountOfSelectedNodes();

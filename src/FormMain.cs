@@ -130,10 +130,10 @@ namespace Paper
             AddItem(menuNode, "Insert Sibling", Keys.Control | Keys.Enter, ActionsForNode.InsertBrotherNode);
             AddItem(menuNode, "Edit", Keys.F2, ActionsForNode.EditSelectedNodeOrNodeUnderMouse);
             menuNode.DropDownItems.Add(new ToolStripSeparator());
-            AddItem(menuNode, "Bold", Keys.Control | Keys.B, delegate { ActionsForNode.SwitchFotntStyleForSelectedNodes(true, false, false, false); });
-            AddItem(menuNode, "Italic", Keys.Control | Keys.I, delegate { ActionsForNode.SwitchFotntStyleForSelectedNodes(false, true, false, false); });
-            AddItem(menuNode, "Underline", Keys.Control | Keys.U, delegate { ActionsForNode.SwitchFotntStyleForSelectedNodes(false, false, true, false); });
-            AddItem(menuNode, "Strikeout", Keys.Control | Keys.T, delegate { ActionsForNode.SwitchFotntStyleForSelectedNodes(false, false, false, true); });
+            AddItem(menuNode, "Bold", Keys.Control | Keys.B, delegate { ActionsForNode.SwitchFontStyleForSelectedNodes(true, false, false, false); });
+            AddItem(menuNode, "Italic", Keys.Control | Keys.I, delegate { ActionsForNode.SwitchFontStyleForSelectedNodes(false, true, false, false); });
+            AddItem(menuNode, "Underline", Keys.Control | Keys.U, delegate { ActionsForNode.SwitchFontStyleForSelectedNodes(false, false, true, false); });
+            AddItem(menuNode, "Strikeout", Keys.Control | Keys.T, delegate { ActionsForNode.SwitchFontStyleForSelectedNodes(false, false, false, true); });
             AddItem(menuNode, "Font Size +", Keys.Control | Keys.Oemplus, delegate { ChangeFontSize(true); }, "Ctrl++");
             AddItem(menuNode, "Font Size -", Keys.Control | Keys.OemMinus, delegate { ChangeFontSize(false); }, "Ctrl+-");
             AddItem(menuNode, "Link Width +", Keys.Control | Keys.Shift | Keys.Oemplus, delegate { ActionsForLink.ChangeLinkWidth(true); }, "Ctrl+Shift++");
@@ -189,7 +189,7 @@ namespace Paper
                 e.SuppressKeyPress = e.KeyCode == Keys.Return && e.Control;
             };
             contextMenuTextBoxText.KeyPress += ActionsForNode.ContextMenuNodeTextBoxText_KeyPress;
-            contextMenuTextBoxText.KeyUp += ActionsForNode.ContextMeunNodeTextBoxText_KeyUp;
+            contextMenuTextBoxText.KeyUp += ActionsForNode.ContextMenuNodeTextBoxText_KeyUp;
             contextMenuTextBoxText.TextChanged += delegate
             {
                 if (Paper.CurrentEditedNodeIndex != -1)
@@ -718,7 +718,7 @@ namespace Paper
                     GraphicScreen.PanelMouseY - GraphicScreen.ZeroY, true, Paper.CreatingLinkFromNodeIndex).ID;
             }
             paper.AddLink(fromID, toID);
-            paper.AssignAllDependentCooriantesForLinksAttachedToNode(toID);
+            paper.AssignAllDependentCoordinatesForLinksAttachedToNode(toID);
             PieceOfPaperQueue.Add();
         }
 

@@ -375,7 +375,7 @@ namespace Paper
             if (IsChanged)
             {
                 AssignAllDependentCoordinates();
-                Paper.CurrentPieceOfPaper.AssignAllDependentCooriantesForLinksAttachedToNode(ID);
+                Paper.CurrentPieceOfPaper.AssignAllDependentCoordinatesForLinksAttachedToNode(ID);
             }
         }
 
@@ -391,7 +391,7 @@ namespace Paper
             X = NewX;
             Y = NewY;
             AssignAllDependentCoordinates();
-            Paper.CurrentPieceOfPaper.AssignAllDependentCooriantesForLinksAttachedToNode(ID);
+            Paper.CurrentPieceOfPaper.AssignAllDependentCoordinatesForLinksAttachedToNode(ID);
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace Paper
             TextFont = new Font(TextFont.FontFamily, TextFont.Size * Scale, TextFont.Style);
 
             AssignAllDependentCoordinates();
-            Paper.CurrentPieceOfPaper.AssignAllDependentCooriantesForLinksAttachedToNode(ID);
+            Paper.CurrentPieceOfPaper.AssignAllDependentCoordinatesForLinksAttachedToNode(ID);
             // The scaled position also becomes the saved position.
             SaveCurrentCoordinates();
 

@@ -596,11 +596,11 @@ namespace Paper
 
 		public void AssignAllDependentCoordinatesForNodeAndAttachedLinks(string nodeId)
 		{
-			AssignAllDependentCooriantesForLinksAttachedToNode(nodeId);
+			AssignAllDependentCoordinatesForLinksAttachedToNode(nodeId);
 			GetNodeByID(nodeId).AssignAllDependentCoordinates();
 		}
 
-		public void AssignAllDependentCooriantesForLinksAttachedToNode(string nodeId)
+		public void AssignAllDependentCoordinatesForLinksAttachedToNode(string nodeId)
 		{
 			for (int i = 0; i < CountOfLinks; i++)
 			{

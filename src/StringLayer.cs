@@ -27,36 +27,36 @@ using System.Xml;
 			return GetFontByXmlAttributes (defaultFont, fontName, fontSize, fontIsBold, fontIsUnderline, fontIsItalic, fontIsStrikeout);
 		}
 
-		public static Font GetFontByXmlAttributes (Font defaulutFont, string fontName, string fontSize, string fontIsBold, string fontIsUnderline, string fontIsItalic, string fontIsStrikeout) {
-			float pointSize = defaulutFont.Size;
+		public static Font GetFontByXmlAttributes (Font defaultFont, string fontName, string fontSize, string fontIsBold, string fontIsUnderline, string fontIsItalic, string fontIsStrikeout) {
+			float pointSize = defaultFont.Size;
 			try { pointSize = Convert.ToSingle (fontSize); } catch {}
 			if (pointSize<1) pointSize = 1;
 			
-			if (fontName.Length == 0) fontName = defaulutFont.FontFamily.Name;
+			if (fontName.Length == 0) fontName = defaultFont.FontFamily.Name;
 			
 			FontStyle fontStyle = FontStyle.Regular;
-			bool isBold = defaulutFont.Bold;
+			bool isBold = defaultFont.Bold;
 			if (fontIsBold.Length>0) {
 				if (fontIsBold=="1" || fontIsBold.ToLower()=="true") isBold = true;
 				else if (fontIsBold=="0" || fontIsBold.ToLower()=="false") isBold = false;
 			}
 			if (isBold) fontStyle |= FontStyle.Bold;
 
-			bool isItalic = defaulutFont.Italic;
+			bool isItalic = defaultFont.Italic;
 			if (fontIsItalic.Length>0) {
 				if (fontIsItalic=="1" || fontIsItalic.ToLower()=="true") isItalic = true;
 				else if (fontIsItalic=="0" || fontIsItalic.ToLower()=="false") isItalic = false;
 			}
 			if (isItalic) fontStyle |= FontStyle.Italic;
 
-			bool isUnderline = defaulutFont.Underline;
+			bool isUnderline = defaultFont.Underline;
 			if (fontIsUnderline.Length>0) {
 				if (fontIsUnderline=="1" || fontIsUnderline.ToLower()=="true") isUnderline = true;
 				else if (fontIsUnderline=="0" || fontIsUnderline.ToLower()=="false") isUnderline = false;
 			}
 			if (isUnderline) fontStyle |= FontStyle.Underline;
 			
-			bool isStrikeout = defaulutFont.Strikeout;
+			bool isStrikeout = defaultFont.Strikeout;
 			if (fontIsStrikeout.Length>0) {
 				if (fontIsStrikeout=="1" || fontIsStrikeout.ToLower()=="true") isStrikeout = true;
 				else if (fontIsStrikeout=="0" || fontIsStrikeout.ToLower()=="false") isStrikeout = false;

@@ -109,7 +109,7 @@ namespace Paper
 		/// </summary>
         public static PieceOfPaper GetNodesFromFile(string Filename)
         {
-            PieceOfPaper resul = new PieceOfPaper();
+            PieceOfPaper result = new PieceOfPaper();
             XmlDoc = new XmlDocument();
             XmlDoc.XmlResolver = null;
             try
@@ -119,7 +119,7 @@ namespace Paper
             catch (Exception ex)
             {
                 lastError = "Failed to open " + Filename + "\n" + ex.Message;
-                return resul;
+                return result;
             }
             lastError = "";
 
@@ -178,7 +178,7 @@ namespace Paper
 		/// </summary>
 		public static PieceOfPaper GetPieceOfPaperFromXmlDoc(XmlDocument XmlDoc) 
 		{
-			PieceOfPaper resul = new PieceOfPaper();
+			PieceOfPaper result = new PieceOfPaper();
 			
 			foreach(XmlNode nwNode in XmlDoc.GetElementsByTagName("paper")[0].ChildNodes)
 			{
@@ -239,7 +239,7 @@ namespace Paper
 							Convert.ToInt32(nwNode.Attributes["status"].Value),
                             shortcut,
                             backgroundColor);
-                        resul.AddNode(nd);
+                        result.AddNode(nd);
 						if (nwNode.HasChildNodes)
 						{
 							foreach(XmlNode link in nwNode.ChildNodes)
@@ -271,15 +271,15 @@ namespace Paper
                                         nwLink.TextColor = textColorForNewLink;
                                     }
 
-                                    Color backgoundColorForNewLink = StringLayer.GetColorFromXmlAttribute(Settings.DefaultBackgroundColorForNewLink, link, "backgroundColor");
+                                    Color backgroundColorForNewLink = StringLayer.GetColorFromXmlAttribute(Settings.DefaultBackgroundColorForNewLink, link, "backgroundColor");
                                     int backgroundLinkColorAlpha = StringLayer.GetColorAlphaFromXmlAttribute(255, link, "backgroundColorAlpha");
                                     if (backgroundLinkColorAlpha < 255)
                                     {
-                                        backgoundColorForNewLink = Color.FromArgb(backgroundLinkColorAlpha, backgoundColorForNewLink);
+                                        backgroundColorForNewLink = Color.FromArgb(backgroundLinkColorAlpha, backgroundColorForNewLink);
                                     }
-                                    if (nwLink.BackgroundColor.Equals(backgoundColorForNewLink) == false)
+                                    if (nwLink.BackgroundColor.Equals(backgroundColorForNewLink) == false)
                                     {
-                                        nwLink.BackgroundColor = backgoundColorForNewLink;
+                                        nwLink.BackgroundColor = backgroundColorForNewLink;
                                     }
 
 
@@ -290,7 +290,7 @@ namespace Paper
 											nwLink.Text = linkChildNode.InnerText;
 										}
 									}
-									resul.AddLink(nwLink);
+									result.AddLink(nwLink);
 								}
 							}
 						}
@@ -306,7 +306,7 @@ namespace Paper
 					// ошибка достачи из ХМЛ
 				}
 			}
-			return resul;
+			return result;
 		}
 
 		
