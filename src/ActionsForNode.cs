@@ -308,20 +308,20 @@ namespace Paper
         public static void InsertBrotherNode()
         {
 
-            int parentNodeIndex1 = Paper.CurrentPieceOfPaper.GetFirstSelectedNodeIndex();
+            int selectedNodeIndex = Paper.CurrentPieceOfPaper.GetFirstSelectedNodeIndex();
 
-            if (parentNodeIndex1 != -1)
+            if (selectedNodeIndex != -1)
             {
-                InsertBrotherNode(parentNodeIndex1);
+                InsertBrotherNode(selectedNodeIndex);
                 return;
             }
 
 
-            int parentNodeIndex2 = GraphicScreen.GetNodeIndexUnderMouse();
+            int nodeIndexUnderMouse = GraphicScreen.GetNodeIndexUnderMouse();
 
-            if (parentNodeIndex2 != -1)
+            if (nodeIndexUnderMouse != -1)
             {
-                InsertBrotherNode(parentNodeIndex2);
+                InsertBrotherNode(nodeIndexUnderMouse);
                 return;
             }
 
@@ -338,11 +338,11 @@ namespace Paper
                 return;
             }
 
-            int cNodeIndex2 = GraphicScreen.GetNodeIndexUnderMouse();
+            int nodeIndexUnderMouse = GraphicScreen.GetNodeIndexUnderMouse();
 
-            if (cNodeIndex2 != -1)
+            if (nodeIndexUnderMouse != -1)
             {
-                AddSubNode(cNodeIndex2);
+                AddSubNode(nodeIndexUnderMouse);
                 return;
             }
 
@@ -810,8 +810,8 @@ namespace Paper
 
         public static void EditSelectedNode()
         {
-            int CurrentNodeIndexUnderMouse = Paper.CurrentPieceOfPaper.GetFirstSelectedNodeIndex();
-            EditNodeUnderMouse(CurrentNodeIndexUnderMouse);
+            int SelectedNodeIndex = Paper.CurrentPieceOfPaper.GetFirstSelectedNodeIndex();
+            EditNodeUnderMouse(SelectedNodeIndex);
         }
 
         public static void EditNodeUnderMouse()

@@ -237,7 +237,7 @@ namespace Paper
 			int cNodeX = Nodes[cNodeIndex].X;
 			int cNodeY = Nodes[cNodeIndex].Y;
 			int FirstIndex = -1;
-			double MaxLength = -1;
+			double MinLength = -1;
 			for (int i = 0; i < CountOfNodes; i++)
 			{
 				if (Nodes[i] != null && i != cNodeIndex)
@@ -245,10 +245,10 @@ namespace Paper
 					if (Nodes[i].Y > cNodeY)
 					{
 						double NodeLength = Math.Sqrt(Math.Pow(Nodes[i].Y - cNodeY, 2) + Settings.CursorHorizontalCoef * Math.Pow(Nodes[i].X - cNodeX, 2));
-						if (FirstIndex == -1 || NodeLength < MaxLength)
+						if (FirstIndex == -1 || NodeLength < MinLength)
 						{
 							FirstIndex = i;
-							MaxLength = NodeLength;
+							MinLength = NodeLength;
 						}
 					}
 				}
@@ -261,7 +261,7 @@ namespace Paper
 			int cNodeX = Nodes[cNodeIndex].X;
 			int cNodeY = Nodes[cNodeIndex].Y;
 			int FirstIndex = -1;
-			double MaxLength = -1;
+			double MinLength = -1;
 			for (int i = 0; i < CountOfNodes; i++)
 			{
 				if (Nodes[i] != null && i != cNodeIndex)
@@ -269,10 +269,10 @@ namespace Paper
 					if (Nodes[i].X < cNodeX)
 					{
 						double NodeLength = Math.Sqrt(Settings.CursorVerticalCoef * Math.Pow(Nodes[i].Y - cNodeY, 2) + Math.Pow(Nodes[i].X - cNodeX, 2));
-						if (FirstIndex == -1 || NodeLength < MaxLength)
+						if (FirstIndex == -1 || NodeLength < MinLength)
 						{
 							FirstIndex = i;
-							MaxLength = NodeLength;
+							MinLength = NodeLength;
 						}
 					}
 				}
@@ -285,7 +285,7 @@ namespace Paper
 			int cNodeX = Nodes[cNodeIndex].X;
 			int cNodeY = Nodes[cNodeIndex].Y;
 			int FirstIndex = -1;
-			double MaxLength = -1;
+			double MinLength = -1;
 			for (int i = 0; i < CountOfNodes; i++)
 			{
 				if (Nodes[i] != null && i != cNodeIndex)
@@ -293,10 +293,10 @@ namespace Paper
 					if (Nodes[i].X > cNodeX)
 					{
 						double NodeLength = Math.Sqrt(Settings.CursorVerticalCoef * Math.Pow(Nodes[i].Y - cNodeY, 2) + Math.Pow(Nodes[i].X - cNodeX, 2));
-						if (FirstIndex == -1 || NodeLength < MaxLength)
+						if (FirstIndex == -1 || NodeLength < MinLength)
 						{
 							FirstIndex = i;
-							MaxLength = NodeLength;
+							MinLength = NodeLength;
 						}
 					}
 				}
