@@ -312,9 +312,7 @@ namespace Paper
 
             for (int i = 0; i < Paper.CurrentPieceOfPaper.CountOfNodes; i++)
             {
-                int ii = i;
-
-                Node node = Paper.CurrentPieceOfPaper.Nodes[ii];
+                Node node = Paper.CurrentPieceOfPaper.Nodes[i];
                 if (node != null)
                 {
                     rTextContainsSearchText = false;
@@ -337,7 +335,7 @@ namespace Paper
 
                     if ((SearchInText && rTextContainsSearchText) || (SearchInComments && rCommentContainsSearchText))
                     {
-                        GraphicScreen.CenterNodeToScreen(ii);
+                        GraphicScreen.CenterNodeToScreen(i);
                         node.IsSelected = true;
 
                         if (SearchInText && rTextContainsSearchText)
@@ -365,9 +363,7 @@ namespace Paper
         public static void ButtonReplaceClick()
         {
 
-            Node node = null;
-
-            node = Paper.CurrentPieceOfPaper.Nodes[rLastSearchNodeIndex];
+            Node node = Paper.CurrentPieceOfPaper.Nodes[rLastSearchNodeIndex];
 
             if (SearchInText && rTextContainsSearchText)
             {

@@ -1195,11 +1195,6 @@ namespace Paper
                 return;
             }
 
-            if (Paper.CurrentPieceOfPaper.GetCountOfSelectedNodes() != 1)
-            {
-                return;
-            }
-
 
             bool wasInSchematicView = false;
             if (Paper.IsSchematicView)
@@ -1411,7 +1406,6 @@ namespace Paper
                     
                     tNode.TextColor = copyStyleAndIconTextColor;
                     tNode.TextFont = copyStyleAndIconTextFont;
-                    tNode.BackgroundColor = copyStyleBackgroundColor;
                     tNode.IconFilename = copyStyleAndIconIconFilename;
                     tNode.IconHeight = copyStyleAndIconIconHeight;
                     tNode.BackgroundColor = copyStyleAndIconTextBackgroundColor;
@@ -1554,7 +1548,7 @@ namespace Paper
                                     {
                                         repeat = false;
 
-                                        if (moveHorizontal && moveVertical != false)
+                                        if (moveHorizontal && moveVertical)
                                         {
                                             int moveX = nodeOne.SelectX + nodeOne.SelectWidth - twoX;
                                             int moveY = nodeOne.SelectY + nodeOne.SelectHeight - twoY;
@@ -1600,7 +1594,7 @@ namespace Paper
                                         {
                                             repeat = false;
 
-                                            if (moveHorizontal && moveVertical != false)
+                                            if (moveHorizontal && moveVertical)
                                             {
                                                 int moveX = nodeOne.SelectX + nodeOne.SelectWidth - twoX;
                                                 int moveY = nodeTwo.SelectHeight + nodeOne.SelectY + nodeOne.SelectHeight - twoY;
@@ -1648,7 +1642,7 @@ namespace Paper
                                             )
                                             {
                                                 repeat = false;
-                                                if (moveHorizontal && moveVertical != false)
+                                                if (moveHorizontal && moveVertical)
                                                 {
                                                     int moveX = nodeOne.SelectX + nodeOne.SelectWidth - twoX;
                                                     int moveY = nodeOne.SelectY + nodeOne.SelectHeight - twoY;

@@ -265,8 +265,8 @@ namespace Paper
 			float newX = to.X;
 			float newY = to.Y;
 			// Break line:
-			float resX = Convert.ToSingle(originalX + Settings.LinkBreakCoef * (newX - originalX));
-			float resY = Convert.ToSingle(originalY + Settings.LinkBreakCoef * (newY - originalY));
+			float resX = originalX + Settings.LinkBreakCoef * (newX - originalX);
+			float resY = originalY + Settings.LinkBreakCoef * (newY - originalY);
 			System.Drawing.SizeF stringSize = GraphicScreen.MeasureStringNew(this.Text, Font);
 			float addition = 0;
 			if (Font.Size <= 12)

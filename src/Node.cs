@@ -323,8 +323,8 @@ namespace Paper
             {
                 // With no caption the rectangle is the icon plus 2 pixels on each side: 36×36 with
                 // SelectY 82 in the example, ignoring the text line height.
-                SelectWidth = Convert.ToInt32(IconWidth) + 4;
-                SelectHeight = Convert.ToInt32(IconHeight) + 4;
+                SelectWidth = IconWidth + 4;
+                SelectHeight = IconHeight + 4;
                 SelectY = Convert.ToInt32(leftY1) - 2;
             }
 
@@ -347,8 +347,8 @@ namespace Paper
             // With GridStep 10, NewX 37 has remainder 7, which is above 5, so X becomes 40. NewX
             // 35 has remainder 5, which is not above 5, so X becomes 30. The remainder is taken
             // from the grid line below, so NewX -7 has remainder 3 and X becomes -10.
-            int gridBeginX = (Convert.ToInt32(NewX) % Convert.ToInt32(GridStep) + GridStep) % GridStep;
-            int gridBeginY = (Convert.ToInt32(NewY) % Convert.ToInt32(GridStep) + GridStep) % GridStep;
+            int gridBeginX = (NewX % GridStep + GridStep) % GridStep;
+            int gridBeginY = (NewY % GridStep + GridStep) % GridStep;
             int gridNodeX = NewX - gridBeginX;
             int gridNodeY = NewY - gridBeginY;
             if (gridBeginX > GridStep / 2)

@@ -108,7 +108,7 @@ namespace Paper
         public static bool UseMouseScrollForZoom = true;
         private static int ZoomMultiply = 5;
         public static int ZoomOutMultiply { get { return ZoomMultiply; } }
-        public static float ZoomInMultiply { get { return ((float)1) / ZoomMultiply; }
+        public static float ZoomInMultiply { get { return 1f / ZoomMultiply; }
         }
         
         public static string DefaultIcon = "GrayDot2.png";
@@ -323,25 +323,25 @@ namespace Paper
                                 xmlNode.Attributes["value"].Value = CloseCommentWindowOnDeactivate.ToString();
                                 break;
                             case "DefaultFontFamilyForComment":
-                                xmlNode.Attributes["value"].Value = DefaultFontForComment.FontFamily.Name.ToString();
+                                xmlNode.Attributes["value"].Value = DefaultFontForComment.FontFamily.Name;
                                 break;
                             case "DefaultFontSizeForComment":
                                 xmlNode.Attributes["value"].Value = DefaultFontForComment.Size.ToString();
                                 break;
                             case "DefaultFontFamily":
-                                xmlNode.Attributes["value"].Value = DefaultFont.FontFamily.Name.ToString();
+                                xmlNode.Attributes["value"].Value = DefaultFont.FontFamily.Name;
                                 break;
                             case "DefaultFontSize":
                                 xmlNode.Attributes["value"].Value = DefaultFont.Size.ToString();
                                 break;
                             case "DefaultLinkFontFamily":
-                                xmlNode.Attributes["value"].Value = DefaultLinkFont.FontFamily.Name.ToString();
+                                xmlNode.Attributes["value"].Value = DefaultLinkFont.FontFamily.Name;
                                 break;
                             case "DefaultLinkFontSize":
                                 xmlNode.Attributes["value"].Value = DefaultLinkFont.Size.ToString();
                                 break;
                             case "DefaultFontFamilyForShortcut":
-                                xmlNode.Attributes["value"].Value = DefaultFontForShortcut.FontFamily.Name.ToString();
+                                xmlNode.Attributes["value"].Value = DefaultFontForShortcut.FontFamily.Name;
                                 break;
                             case "DefaultFontSizeForShortcut":
                                 xmlNode.Attributes["value"].Value = DefaultFontForShortcut.Size.ToString();

@@ -399,9 +399,9 @@ namespace Paper
                                         lk.TextColor = Settings.DefaultFontColorForNewLink;
                                     }
                                     sb.Append(string.Format(" fontcolor=\"{0}\"", System.Drawing.ColorTranslator.ToHtml(lk.TextColor)));
-                                    sb.Append(string.Format(" fontcolorAlpha=\"{0}\"", lk.TextColor.A.ToString() ));
+                                    sb.Append(string.Format(" fontcolorAlpha=\"{0}\"", lk.TextColor.A));
                                     sb.Append(string.Format(" backgroundColor=\"{0}\"", System.Drawing.ColorTranslator.ToHtml(lk.BackgroundColor)));
-                                    sb.Append(string.Format(" backgroundColorAlpha=\"{0}\"", lk.BackgroundColor.A.ToString() ));               
+                                    sb.Append(string.Format(" backgroundColorAlpha=\"{0}\"", lk.BackgroundColor.A));               
                   
                                     sb.Append(" >");
 									{
