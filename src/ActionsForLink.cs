@@ -205,9 +205,8 @@ namespace Paper
         /// <param name="e"></param>
         public static void ContextMenuTextBoxText_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // 27 is the character code of the Escape key, so Escape closes the menu and records a
-            // changed caption, just as Enter does.
-            if (e.KeyChar == 27)
+            // Escape closes the menu and records a changed caption, just as Enter does.
+            if (e.KeyChar == (char)Keys.Escape)
                 CloseContextMenu();
         }
 

@@ -531,13 +531,13 @@ namespace Paper
 
         public static void ContextMenuNodeTextBoxText_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)27) //Esc
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 CancelEditNode();
                 return;
             }
 
-            if (e.KeyChar == (char)13) //Enter
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 CancelEditNode();
             }
@@ -782,7 +782,7 @@ namespace Paper
 
         public static void ContextMenuTextBoxStatus_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)13) //Enter
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 CloseContextMenu();
             }
