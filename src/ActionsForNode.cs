@@ -832,15 +832,14 @@ namespace Paper
 
             ContextMenuNode.Show(GraphicScreen.PanelGraphics, ContextMenuXY.X, ContextMenuXY.Y);
 
-            // The boxes' TextChanged handlers write to the edited node, so it is this node before they are filled
+            //Мы вызвали контекстное меню для этого узла:
+            // set before the boxes are filled, as their TextChanged handlers write to this node
             Paper.CurrentEditedNodeIndex = CurrentNodeIndexUnderMouse;
             FillContextMenu(CurrentNodeIndexUnderMouse);
 
 
             PreviousText = Paper.CurrentPieceOfPaper.Nodes[CurrentNodeIndexUnderMouse].Text;
             ContextMenuTextBoxText.Focus();
-            //Мы вызвали контекстное меню для этого узла:
-            Paper.CurrentEditedNodeIndex = CurrentNodeIndexUnderMouse;
         }
 
         private static Point GetContextMenuXY(int nodeIndex)
