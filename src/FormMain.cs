@@ -190,7 +190,9 @@ namespace Paper
             };
             contextMenuTextBoxText.KeyPress += ActionsForNode.ContextMenuNodeTextBoxText_KeyPress;
             contextMenuTextBoxText.KeyUp += ActionsForNode.ContextMenuNodeTextBoxText_KeyUp;
-            contextMenuTextBoxText.TextChanged += delegate
+            // Under Mono an item's TextChanged comes before its box holds the new text, so the
+            // label, status and shortcut handlers listen to the box itself.
+            contextMenuTextBoxText.TextBox.TextChanged += delegate
             {
                 if (Paper.CurrentEditedNodeIndex != -1)
                 {
@@ -204,7 +206,7 @@ namespace Paper
                 contextMenuTextBoxStatus.Items.Add(status.ToString());
             }
             contextMenuTextBoxStatus.ToolTipText = "Status";
-            contextMenuTextBoxStatus.TextChanged += delegate(object sender, EventArgs e)
+            contextMenuTextBoxStatus.ComboBox.TextChanged += delegate(object sender, EventArgs e)
             {
                 ActionsForNode.ContextMenuNodeTextBoxStatus_TextChanged(sender, e);
                 GraphicScreen.RenderScreen();
@@ -217,7 +219,7 @@ namespace Paper
             contextMenuTextBoxText.Click += delegate { ActionsForNode.CancelEditNode(); };
 
             contextMenuTextBoxShortcut.Size = new Size(250, 23);
-            contextMenuTextBoxShortcut.TextChanged += delegate { ActionsForNode.SubmitShortcutChanges(); };
+            contextMenuTextBoxShortcut.TextBox.TextChanged += delegate { ActionsForNode.SubmitShortcutChanges(); };
             // Mono raises no Enter for the box; its text box's GotFocus comes on a click or Tab.
             contextMenuTextBoxShortcut.TextBox.GotFocus += delegate { ActionsForNode.PrepareContextMenuTextBoxShortcut(); };
             contextMenuTextBoxShortcut.Click += delegate { ActionsForNode.PrepareContextMenuTextBoxShortcut(); };
@@ -275,7 +277,8 @@ namespace Paper
             }
             toolStripLinkWidthComboBox.ToolTipText = "Width";
             toolStripLinkWidthComboBox.SelectedIndexChanged += delegate { ActionsForLink.ChangeLinkWidth(); };
-            toolStripLinkWidthComboBox.KeyDown += delegate(object sender, KeyEventArgs e)
+            // Under Mono the width box in the menu raises no KeyDown; the menu's PreviewKeyDown sees its keys.
+            contextMenuLink.PreviewKeyDown += delegate(object sender, PreviewKeyDownEventArgs e)
             {
                 if (e.KeyCode == Keys.Return)
                 {

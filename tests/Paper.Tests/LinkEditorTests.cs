@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -36,6 +37,18 @@ namespace Paper.Tests
             Assert.Empty(Links);
             PieceOfPaperQueue.Undo();
             Assert.Equal("goes to", Links[0].Text);
+        }
+
+        [Fact]
+        public void AWidthTypedIntoTheBoxIsAppliedByEnter()
+        {
+            StartProgram(WriteSamplePaper());
+            RightClickLinkText();
+            Form.toolStripLinkWidthComboBox.ComboBox.Text = "30";
+            // Under Mono the menu takes the keys typed into the box.
+            Message enter = Message.Create(Form.contextMenuLink.Handle, 0x100, (IntPtr)Keys.Return, IntPtr.Zero);
+            Form.contextMenuLink.PreProcessControlMessage(ref enter);
+            Assert.Equal(30, Links[0].LinkWidth);
         }
 
         [Fact]

@@ -76,6 +76,22 @@ namespace Paper.Tests
         }
 
         [Fact]
+        public void TheNextNodeEditedGetsNoShortcutOrStatusOfTheLastOne()
+        {
+            StartProgram(WriteSamplePaper());
+            ActionsForNode.EditNodeUnderMouse(1);
+            Form.contextMenuTextBoxStatus.Text = "40";
+            Form.contextMenuTextBoxShortcut.Text = "/tmp/notes.txt";
+            KeyDown(Form.contextMenuTextBoxShortcut, Keys.Return);
+            ActionsForNode.EditNodeUnderMouse(0);
+            KeyDown(Form.contextMenuTextBoxText, Keys.Escape);
+            Assert.Equal(new[] { "", "/tmp/notes.txt" }, Nodes.Select(n => n.ShortcutTo));
+            // The undo history holds no record of the first node with the status of the last.
+            Form.ProcessKey(Keys.Control | Keys.Z);
+            Assert.Equal(new[] { 0, 40 }, Nodes.Select(n => n.Status));
+        }
+
+        [Fact]
         public void EnterInTheStatusBoxEndsTheEditSoANewNodeLeavesTheNodeAsItWas()
         {
             StartProgram(WriteSamplePaper());
